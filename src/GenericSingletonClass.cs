@@ -1,0 +1,27 @@
+using UnityEngine;
+
+/// <summary>
+/// Base for components that exist once. Instance returns the scene's T, or creates a GameObject
+/// that hosts one when the scene has none.
+/// </summary>
+public class GenericSingletonClass<T> : MonoBehaviour where T : Component
+{
+    private static T instance;
+
+    public static T Instance
+    {
+        get
+        {
+            if (instance == null)
+            {
+                instance = FindObjectOfType<T>();
+                if (instance == null)
+                {
+                    GameObject obj = new GameObject(typeof(T).Name);
+                    instance = obj.AddComponent<T>();
+                }
+            }
+            return instance;
+        }
+    }
+}

@@ -1,0 +1,55 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text.Json.Nodes;
+using Microsoft.AspNetCore.Builder;
+using UnityEngine;
+
+/// <summary>
+/// Each test gets a fresh engine on a new data folder, the project's statics as at load, and, when it
+/// asks, the event service started in-process on a free loopback port with its own data file.
+/// </summary>
+public abstract class PlayerTest : IDisposable
+{
+    protected readonly string Data = Path.Combine(Path.GetTempPath(), "rsvp-test-" + Guid.NewGuid().ToString("N"));
+    protected readonly List<string> Output = new List<string>();
+    protected JsonObject Event = (JsonObject)JsonNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "event.json")));
+    protected WebApplication Service;
+
+    protected PlayerTest()
+    {
+        foreach (Type t in typeof(ClientManager).Assembly.GetTypes().Where(t => !t.IsGenericTypeDefinition))
+        {
+            foreach (FieldInfo f in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
+                if (!f.IsLiteral && !f.IsInitOnly) f.SetValue(null, null);
+            if (t.TypeInitializer != null) t.TypeInitializer.Invoke(null, null);
+        }
+        Program.Setup(Data);
+        Host.Output = line => { lock (Output) Output.Add(line); };
+    }
+
+    /// <summary>Starts the event service over Event (edited first when a test needs other data).</summary>
+    protected string Serve()
+    {
+        string file = Path.Combine(Data, "event.json");
+        File.WriteAllText(file, Event.ToJsonString());
+        Service = EventService.EventServer.Start("http://127.0.0.1:0", file);
+        ClientManager.SERVER_HOST = Service.Urls.First();
+        return ClientManager.SERVER_HOST;
+    }
+
+    protected static string Pref(string key) { return PlayerPrefs.GetString(key); }
+    protected bool Until(Func<bool> condition, float seconds = 20) { return Host.RunUntil(condition, seconds); }
+    protected void Run(params string[] commands) { foreach (string c in commands) Program.Run(c); }
+    protected bool Printed(string text) { lock (Output) return Output.Any(l => l.Contains(text)); }
+    protected T Find<T>() where T : UnityEngine.Object { return UnityEngine.Object.FindObjectOfType<T>(); }
+
+    public virtual void Dispose()
+    {
+        Host.Reset(null);
+        if (Service != null) Service.StopAsync().Wait();
+        try { Directory.Delete(Data, true); } catch (IOException) { }
+    }
+}
