@@ -37,6 +37,7 @@ public static class Program
                 Android.DeviceWifi.InRange[pair.Split(':')[0]] = pair.Substring(pair.IndexOf(':') + 1);
         RsvpScenes.Register();
         ARScenes.Register();
+        WifiScenes.Register();
         DevScenes.Register();
     }
 
