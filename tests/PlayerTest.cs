@@ -17,15 +17,21 @@ public abstract class PlayerTest : IDisposable
     protected readonly List<string> Output = new List<string>();
     protected JsonObject Event = (JsonObject)JsonNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "event.json")));
     protected WebApplication Service;
+    static Dictionary<FieldInfo, object> initial;
 
     protected PlayerTest()
     {
-        foreach (Type t in typeof(ClientManager).Assembly.GetTypes().Where(t => !t.IsGenericTypeDefinition))
+        if (initial == null)
         {
-            foreach (FieldInfo f in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
-                if (!f.IsLiteral && !f.IsInitOnly) f.SetValue(null, null);
-            if (t.TypeInitializer != null) t.TypeInitializer.Invoke(null, null);
+            initial = new Dictionary<FieldInfo, object>();
+            foreach (Type t in typeof(ClientManager).Assembly.GetTypes().Where(t => !t.IsGenericTypeDefinition))
+            {
+                System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(t.TypeHandle);
+                foreach (FieldInfo f in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
+                    if (!f.IsLiteral && !f.IsInitOnly) initial[f] = f.GetValue(null);
+            }
         }
+        foreach (KeyValuePair<FieldInfo, object> f in initial) f.Key.SetValue(null, f.Value);
         Program.Setup(Data);
         Host.Output = line => { lock (Output) Output.Add(line); };
     }
