@@ -53,10 +53,10 @@ public class LiveStreamPopup : MonoBehaviour
         if(e.Metadata.result._360liveState == stream_liveon ||  e.Metadata.result._360liveState == stream_vodon) {
           Application.OpenURL(e.Metadata.result._360liveUrl);
         }
-        else if(e.Metadata.result.liveState == stream_finish) {
+        else if(e.Metadata.result._360liveState == stream_finish) {
           share.ShowErrorAlert(string.Empty, stream_finish_msg);
         }
-        else if(e.Metadata.result.liveState == stream_vodready ){
+        else if(e.Metadata.result._360liveState == stream_vodready ){
           share.ShowErrorAlert(string.Empty, stream_vodready_msg);
         }
         else {

@@ -43,10 +43,12 @@ public class SplashManager : MonoBehaviour
         }
 
         StartCoroutine(playVideo());
+        ContentUpdateEvent.ContentUpdateEventHandler += OnContentUpdateEventHandler;
     }
 
     void OnDestroy()
     {
+        ContentUpdateEvent.ContentUpdateEventHandler -= OnContentUpdateEventHandler;
     }
 
     // Start DownLoad Event

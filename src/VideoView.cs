@@ -116,10 +116,12 @@ public class VideoView : ContentView {
             videourls.Add(r.linkUrl);
             videocells.Add(circle);
         }
+        videoindicator.SetActiveDots(results.Length);
         horizontal.SetContentSpread();
     }
 
     void ResetVideoData(Result[] results) {
+        firstLoad = true;
         StartCoroutine(delayedDestoryChild(results));
     }
 

@@ -99,7 +99,7 @@ namespace UnityEngine
         public delegate void AdvertisingIdentifierCallback(string advertisingId, bool trackingEnabled, string errorMsg);
         public static RuntimePlatform platform { get { return RuntimePlatform.Android; } }
         public static bool isEditor { get { return false; } }
-        public static string version = "1.0.0";
+        public static string version = "1.0";
         public static string persistentDataPath { get { string p = Path.Combine(Host.DataFolder, "files"); Directory.CreateDirectory(p); return p; } }
         public static string dataPath { get { return Host.PackagePath ?? Path.Combine(Host.DataFolder, "base.apk"); } }
         public static string streamingAssetsPath { get { return "jar:file://" + dataPath + "!/assets"; } }
