@@ -83,6 +83,7 @@ public class AuthUser : MonoBehaviour {
     });
 
     ContentUpdateEvent.ContentUpdateEventHandler += OnContentUpdateEventHandler;
+    StartCoroutine(DownLoadAssetsWait());
   }
 
   private void CheckContents()
@@ -101,8 +102,8 @@ public class AuthUser : MonoBehaviour {
   }
 
   /// <summary>
-  /// Only the four dialog answers are passed on to FromIOSMessage. "checkupdate" is accepted and
-  /// ignored.
+  /// Only the four dialog answers are passed on to FromIOSMessage. "checkupdate" runs the content
+  /// check again.
   /// </summary>
   protected virtual void OnContentUpdateEventHandler(object sender, ContentUpdateEventArgs e)
   {
@@ -110,6 +111,7 @@ public class AuthUser : MonoBehaviour {
       ShowUpdateAlert();
     }
     else if(e.Status == "checkupdate") {
+      CheckContents();
     }
     else if(e.Status == "update_yes" || e.Status == "update_no" ||
     e.Status == "update_fail_yes" || e.Status == "update_fail_no"){
@@ -118,8 +120,8 @@ public class AuthUser : MonoBehaviour {
   } 
 
   /// <summary>
-  /// Polls every 0.05 s until both the uid and the server token are stored. It never finishes if
-  /// either one is never written.
+  /// Polls every 0.05 s until both the uid and the server token are stored, then checks the
+  /// contents. It never finishes if either one is never written.
   /// </summary>
   IEnumerator DownLoadAssetsWait()
   {
@@ -132,6 +134,7 @@ public class AuthUser : MonoBehaviour {
     {
       yield return new WaitForSeconds(0.05f);
     }
+    CheckContents();
   }
 
   /// <summary>

@@ -69,6 +69,7 @@ public class ContentDownloader : MonoBehaviour
         ServerAPIEvent.ServerAPIEventHandler += OnServerAPIEventHandler;
         StartCoroutine(TimeTableCheckTick());
         CheckEncodeEmail();
+        SetDefaultAsset();
     }
 
     public void CheckTimeSpan()

@@ -57,8 +57,8 @@ namespace EventService
 
     class Device
     {
-        public string Token;
-        public DateTime Issued;
+        // Every token issued stays valid until its own lifetime ends, so a refresh does not break requests already sent.
+        public Dictionary<string, DateTime> Tokens = new Dictionary<string, DateTime>();
         public Dictionary<string, string> Fields = new Dictionary<string, string>();
     }
 
@@ -109,7 +109,11 @@ namespace EventService
             var methods = new[] { "GET", "HEAD" };
             app.MapMethods("/content/{kind}/{folder}/{version}/{file}", methods, (string kind, string folder, string version, string file) =>
                 version == Str("content", kind, "version") ? SendFile(Path.Combine(contentDir, kind, folder, file)) : Results.NotFound());
-            app.MapMethods("/files/{**path}", methods, (string path) => SendFile(FindFile(path)));
+            app.MapMethods("/files/{**path}", methods, (HttpRequest r, string path) =>
+            {
+                try { CheckToken(r); } catch (Fail) { return Results.Unauthorized(); }
+                return SendFile(FindFile(path));
+            });
             app.MapGet("/v3/guest/qrimage", (string email) => QrImage(email));
         }
 
@@ -146,9 +150,9 @@ namespace EventService
             lock (this)
             {
                 string uid = r.Headers["x-unpacked-uid"], token = r.Headers["x-unpacked-token"];
-                if (string.IsNullOrEmpty(uid) || !devices.TryGetValue(uid, out var d) || d.Token != token)
+                if (string.IsNullOrEmpty(uid) || !devices.TryGetValue(uid, out var d) || !d.Tokens.TryGetValue(token ?? "", out var issued))
                     throw new Fail(302, "Access token is invalid");
-                if (DateTime.UtcNow - d.Issued > TimeSpan.FromSeconds((double)data["token-lifetime-seconds"]))
+                if (DateTime.UtcNow - issued > TimeSpan.FromSeconds((double)data["token-lifetime-seconds"]))
                     throw new Fail(301, "Access token has expired");
             }
         }
@@ -157,7 +161,7 @@ namespace EventService
         {
             string uid = c.Request.Headers["x-unpacked-uid"];
             if (string.IsNullOrEmpty(uid)) throw new Fail(303, "Auth code has expired: no uid");
-            var d = new Device();
+            if (!devices.TryGetValue(uid, out var d)) d = new Device();
             foreach (var k in new[] { "os", "osVer", "model", "topicInfo", "pushToken" })
                 d.Fields[k] = form[k].ToString();
             devices[uid] = d;
@@ -173,9 +177,9 @@ namespace EventService
 
         static JsonNode Issue(Device d)
         {
-            d.Token = Guid.NewGuid().ToString("N");
-            d.Issued = DateTime.UtcNow;
-            return new JsonObject { ["x-unpacked-token"] = d.Token };
+            string token = Guid.NewGuid().ToString("N");
+            d.Tokens[token] = DateTime.UtcNow;
+            return new JsonObject { ["x-unpacked-token"] = token };
         }
 
         JsonNode Videos()
