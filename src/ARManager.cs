@@ -317,6 +317,7 @@ public class ARManager : MonoBehaviour
     void ScreenshotSaved(String path)
     {
         Debug.Log("\nScreenshot finished saving to " + path);
+        PlayerPrefs.SetString("last_thumb_image", path);
     }
 
     /// <summary>

@@ -2,7 +2,7 @@ using UnityEngine;
 
 /// <summary>
 /// Base for components that exist once. Instance returns the scene's T, or creates a GameObject
-/// that hosts one when the scene has none.
+/// that hosts one when the scene has none, kept across scene loads.
 /// </summary>
 public class GenericSingletonClass<T> : MonoBehaviour where T : Component
 {
@@ -18,6 +18,7 @@ public class GenericSingletonClass<T> : MonoBehaviour where T : Component
                 if (instance == null)
                 {
                     GameObject obj = new GameObject(typeof(T).Name);
+                    DontDestroyOnLoad(obj);
                     instance = obj.AddComponent<T>();
                 }
             }

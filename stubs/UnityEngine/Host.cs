@@ -47,7 +47,9 @@ namespace UnityEngine
         /// <summary>Destroys every object and forgets all engine state; the data folder becomes the given one.</summary>
         public static void Reset(string dataFolder)
         {
-            foreach (GameObject go in objects.ToArray()) if (go.transform.parent == null) DestroyNow(go);
+            // OnDestroy may make new objects (singleton look-ups): those go too.
+            while (objects.Any(g => !g.destroyed && g.transform.parent == null))
+                foreach (GameObject go in objects.ToArray()) if (go.transform.parent == null && !go.destroyed) DestroyNow(go);
             objects.Clear(); pendingStart.Clear(); routines.Clear(); later.Clear(); doomed.Clear(); invokes.Clear();
             builders.Clear(); scenes.Clear(); sceneLoads.Clear(); Prefabs.Clear();
             singleLoad = null; building = null; activeScene = 0; QuitRequested = false;
@@ -590,8 +592,8 @@ namespace UnityEngine
         internal static void Unload(int handle)
         {
             foreach (GameObject go in objects.ToArray()) if (!go.destroyed && go.sceneHandle == handle && go.transform.parent == null) DestroyNow(go);
-            scenes.Remove(handle);
             SceneManager.RaiseUnloaded(new Scene { handle = handle });
+            scenes.Remove(handle);
         }
 
         internal static void Merge(int from, int to)

@@ -173,7 +173,7 @@ namespace Vuforia
         public IEnumerable<DataSet> GetDataSets() { return dataSets.ToArray(); }
     }
 
-    // A name without ".xml" means QCAR/<name>.xml in the shipped StreamingAssets; a path ending in ".xml" is that file.
+    // A name without ".xml" means QCAR/<name>.xml in the shipped StreamingAssets; a path ending in ".xml" is that file (under streamingAssetsPath: the shipped one).
     public class DataSet
     {
         internal List<string> targets;
@@ -182,6 +182,8 @@ namespace Vuforia
 
         static string Resolve(string path)
         {
+            string jar = Application.streamingAssetsPath + "/";
+            if (path.StartsWith(jar, StringComparison.Ordinal)) return System.IO.Path.Combine(Host.StreamingAssetsFolder, path.Substring(jar.Length));
             return path.EndsWith(".xml") ? path : System.IO.Path.Combine(Host.StreamingAssetsFolder, "QCAR", path + ".xml");
         }
 

@@ -1,0 +1,291 @@
+using System;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.PostProcessing;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Vuforia;
+using Xunit;
+
+public class ARTests : PlayerTest
+{
+    static string Shipped(string path) { return Path.Combine(Host.StreamingAssetsFolder, path); }
+    static GameObject Obj(string name) { return Host.Live().First(g => g.name == name); }
+    static ARContentManager Content { get { return GenericSingletonClass<ARContentManager>.Instance; } }
+    static CameraDevice Camera { get { return CameraDevice.Instance; } }
+    static string[] Logged { get { return Firebase.Analytics.FirebaseAnalytics.Logged.ToArray(); } }
+
+    // The phase flags as the timetable sets them, and the content paths of the shipped bundles, markers and videos.
+    static void Phase(string phase)
+    {
+        ContentDownloader.isInvitation = phase == "invitation";
+        ContentDownloader.isWifi = phase == "wifi";
+        ContentDownloader.isUnveil = phase == "wifi" || phase == "unveil";
+        ContentDownloader.isNorlenorUnveil = phase == "unveil";
+        ContentDownloader.isLanyard = phase == "lanyard";
+        foreach (string kind in new[] { "Invitation", "Wifi", "Unveil", "Lanyard" })
+        {
+            string k = kind.ToLowerInvariant();
+            typeof(ContentDownloader).GetField(kind + "Path").SetValue(null, Shipped(k + "/android/" + k));
+            typeof(ContentDownloader).GetField(kind + "MarkerXmlPath").SetValue(null, Shipped(k + "/marker/" + k + "-marker.xml"));
+        }
+        ContentDownloader.InvitationVideo0Path = Shipped("video/invitation.mp4");
+        ContentDownloader.UnveilVideo0Path = Shipped("video/unveil-0.mp4");
+    }
+
+    // Starts AR from its loading scene and waits until Vuforia runs and the markers are mapped.
+    void Enter(string phase, bool closeGuide = true)
+    {
+        Phase(phase);
+        Host.Start("ARLoading");
+        Assert.True(Until(() => Find<TargetEventHandler>() != null));
+        Host.Step();
+        if (closeGuide) Run("tap ARManager.SetEnableGuide False");
+    }
+
+    [Fact]
+    public void ArButtonLoadsTheLivePhaseContentAndUnloadsTheLoadingScene()
+    {
+        Serve();
+        Phase("lanyard");
+        Host.Start("rsvp");
+        Host.Step();
+        for (int entry = 0; entry < 2; entry++)
+        {
+            Run("tap ARBtn.ARScene");
+            Assert.True(Until(() => Find<LanyardTargetMapper>() != null && !ARLoader.bIsLoading));
+            Assert.Equal(new[] { "ARScene" }, Host.SceneNames());
+            Assert.Null(Find<ARLoader>());
+            Assert.Null(Find<TargetMapperGalaxy>());
+            Assert.Equal(ContentDownloader.LanyardPath, Content.GetBundleList().Single().filepath);
+            Assert.True(Until(() => Find<TargetEventHandler>() != null));
+            Assert.Equal(new[] { "lanyard", "lanyard2" }, UnityEngine.Object.FindObjectsOfType<ImageTargetBehaviour>().Select(t => t.TrackableName).OrderBy(n => n));
+            Run("key Escape", "wait 1");
+            Assert.Equal("rsvp", SceneManager.GetActiveScene().name);
+        }
+    }
+
+    [Theory]
+    [InlineData("invitation", "invitaton", "invitation")]
+    [InlineData("wifi", "wifi unveil", "wifi unveil")]
+    [InlineData("unveil", "unveil", "unveil")]
+    [InlineData("lanyard", "lanyard", "lanyard")]
+    public void LoaderRegistersTheBundlesAndMarkersOfTheLivePhase(string phase, string bundles, string markers)
+    {
+        Serve();
+        Phase(phase);
+        Host.Start("ARLoading");
+        Host.Step();
+        Assert.Equal(bundles, string.Join(" ", Content.GetBundleList().Select(b => b.filename)));
+        Assert.Equal(markers, string.Join(" ", Content.GetMakerList().Select(b => b.filename)));
+        Assert.All(Content.GetBundleList(), b => Assert.True(File.Exists(b.filepath), b.filepath));
+        Assert.All(Content.GetMakerList(), m => Assert.True(File.Exists(m.filepath), m.filepath));
+    }
+
+    [Fact]
+    public void SessionMapsTheMarkersOnceVuforiaStartsAndFollowsTheDevice()
+    {
+        Phase("invitation");
+        Host.Start("ARLoading");
+        Host.Wait(0.1f);
+        Assert.True(ARLoader.bIsLoading && !VuforiaBehaviour.Instance.enabled);
+        Assert.Equal(0, Obj("PortraitGuide").GetComponent<CanvasGroup>().alpha);
+        Assert.True(Until(() => Obj("PortraitGuide").GetComponent<CanvasGroup>().alpha >= 1));
+        Assert.True(VuforiaBehaviour.Instance.enabled);
+        Host.Wait(0.2f);
+        GameObject target = Obj("invitation");
+        Assert.Same(Find<TargetMapperGalaxy>(), target.GetComponent<TargetEventHandler>().eventReceivers.Single());
+        Assert.NotNull(target.GetComponent<TurnOffBehaviour>());
+        Assert.Equal(0.5f, target.GetComponent<TargetSmooth>().smoothRate);
+        Assert.Equal(1, Content.mappingCount);
+        Assert.Equal("Get more information\non the next Unpacked", Obj("PortraitGuide").GetComponentInChildren<Text>().text);
+        ContentDownloader.isLanyard = true;
+        Host.Step();
+        Assert.Equal("See how the Galaxy S9\nlooks in your hand", Obj("PortraitGuide").GetComponentInChildren<Text>().text);
+
+        Run("tap ARManager.SetEnableGuide False", "see invitation");
+        Assert.Contains(Logged, l => l.EndsWith("item_id=ar1-2 item_name=ar-galaxy"));
+        Run("orient LandscapeLeft");
+        Assert.True(Obj("LandscapeCanvas").activeSelf && !Obj("PortraitCanvas").activeSelf);
+        Assert.Equal(180, Obj("HorizonUI").transform.localEulerAngles.z, 1);
+        Run("orient FaceUp", "orient Portrait");
+        Assert.True(Obj("PortraitCanvas").activeSelf && !Obj("LandscapeCanvas").activeSelf && !ARManager.bLandscape);
+        Run("key Escape", "wait 1");
+        Assert.True(Printed("LoadScene rsvp"));
+        Assert.False(Camera.Torch);
+    }
+
+    [Theory]
+    [InlineData(TrackableBehaviour.Status.NO_POSE, TrackableBehaviour.Status.DETECTED, true)]
+    [InlineData(TrackableBehaviour.Status.NO_POSE, TrackableBehaviour.Status.TRACKED, true)]
+    [InlineData(TrackableBehaviour.Status.TRACKED, TrackableBehaviour.Status.EXTENDED_TRACKED, true)]
+    [InlineData(TrackableBehaviour.Status.TRACKED, TrackableBehaviour.Status.NOT_FOUND, false)]
+    [InlineData(TrackableBehaviour.Status.TRACKED, TrackableBehaviour.Status.NO_POSE, false)]
+    [InlineData(TrackableBehaviour.Status.NO_POSE, TrackableBehaviour.Status.LIMITED, false)]
+    public void TargetEventHandlerTellsItsMappersFoundOnlyForSeenStates(TrackableBehaviour.Status previous, TrackableBehaviour.Status next, bool found)
+    {
+        ImageTargetBehaviour target = new GameObject("target").AddComponent<ImageTargetBehaviour>();
+        TargetEventHandler handler = target.gameObject.AddComponent<TargetEventHandler>();
+        TargetMapper mapper = new GameObject("mapper").AddComponent<TargetMapper>();
+        mapper.childActivate = true;
+        GameObject child = new GameObject("child");
+        child.transform.SetParent(mapper.transform);
+        handler.AddReceiver(mapper);
+        Host.Step();
+        if (found) mapper.OnTrackingLost(target); else mapper.OnTrackingFound(target);
+        handler.OnTrackableStateChanged(previous, next);
+        Assert.Equal(found, child.activeSelf);
+        Assert.Same(target.transform, mapper.transform.parent);
+    }
+
+    [Theory]
+    [InlineData(true, null, false, false)]
+    [InlineData(false, null, false, true)]
+    [InlineData(false, "invitation", false, false)]
+    [InlineData(false, null, true, false)]
+    public void TargetOverlaysShowOnlyWithoutGuideTargetOrUnveilShow(bool guide, string seen, bool unveilShow, bool shown)
+    {
+        Enter("invitation", !guide);
+        ARManager.unveilShow = unveilShow;
+        if (seen != null) Run("see " + seen);
+        Host.Step();
+        Assert.Equal(shown, Obj("PortraitTargetMode").activeSelf);
+        Assert.Equal(shown, Obj("LandscapeTargetMode").activeSelf);
+    }
+
+    [Fact]
+    public void CaptureFlashesSavesIntoTheAlbumAndKeepsTheThumbnailAfterResume()
+    {
+        Enter("invitation");
+        ARManager ar = Find<ARManager>();
+        Assert.False(Obj("PortraitGalleryButton").activeSelf);
+        Run("tap ARManager.DoScreenCapture", "wait 0.1");
+        Assert.False(ar.portraitCanvas.enabled || ar.landscapeCanvas.enabled);
+        Assert.True(ar.flashImage.color.a > 0);
+        Assert.True(Until(() => Obj("PortraitGalleryButton").activeSelf, 2));
+        string album = Path.Combine(Data, "Gallery", "Unpacked2018");
+        Assert.Equal(Directory.GetFiles(album).Single(), Pref("last_thumb_image"));
+        Assert.True(ar.portraitCanvas.enabled && ar.landscapeCanvas.enabled);
+        Assert.Equal(0, ar.flashImage.color.a);
+        Run("pause", "resume", "wait 0.2");
+        Assert.True(Obj("PortraitGalleryButton").activeSelf && Obj("LandscapeGalleryButton").activeSelf);
+        Assert.Equal(1080, ar.thumbNails[0].sprite.texture.width);
+        Run("tap ARManager.GoGallery");
+        Assert.True(Printed("[gallery] open"));
+    }
+
+    [Fact]
+    public void InvitationMarkerCarriesItsContentWhileSeen()
+    {
+        Enter("invitation");
+        TargetMapperGalaxy mapper = Find<TargetMapperGalaxy>();
+        GameObject cam = UnityEngine.Camera.main.gameObject;
+        Assert.False(Obj("Galaxy").activeSelf);
+        Run("see invitation", "wait 1");
+        Assert.Same(Obj("invitation").transform, mapper.transform.parent);
+        Assert.True(Obj("Galaxy").activeSelf && Obj("Phone").GetComponent<Renderer>().enabled);
+        Assert.Same(mapper.postProcessingProfile, cam.GetComponent<PostProcessingBehaviour>().profile);
+        Assert.True(cam.GetComponent<PostProcessingBehaviour>().enabled);
+        Assert.Same(mapper.cameraAnimator, cam.GetComponent<Animator>().runtimeAnimatorController);
+        Assert.Equal(ContentDownloader.InvitationVideo0Path, mapper.videoPlayer.url);
+        Assert.True(Printed("[video] playing " + ContentDownloader.InvitationVideo0Path));
+        Assert.Equal(Vector3.one * 1.2f, Obj("Phone").transform.localScale);
+        Run("lose invitation");
+        Assert.False(Obj("Galaxy").activeSelf || Obj("Phone").GetComponent<Renderer>().enabled);
+        Assert.Null(cam.GetComponent<PostProcessingBehaviour>().profile);
+        Assert.False(mapper.videoPlayer.isPlaying);
+    }
+
+    [Fact]
+    public void LanyardSecondMarkerTakesTheSecondPoseAndTheColourPicker()
+    {
+        Enter("lanyard");
+        LanyardTargetMapper mapper = Find<LanyardTargetMapper>();
+        Run("see lanyard", "wait 0.5");
+        Assert.Same(Obj("lanyard").transform, mapper.transform.parent);
+        Assert.Equal(Vector3.zero, mapper.transform.localPosition);
+        Assert.True(Obj("Guide").activeSelf && !Obj("ColorPicker").activeSelf && mapper.lanyardScene.activeSelf);
+        Assert.Equal("screen_ani", mapper.displayOn.CurrentState);
+        Run("lose lanyard", "see lanyard2");
+        Assert.Same(Obj("lanyard2").transform, mapper.transform.parent);
+        Assert.Equal(mapper.attachPosition2, mapper.transform.localPosition);
+        Assert.True(!Obj("Guide").activeSelf && Obj("ColorPicker").activeSelf);
+        Assert.Equal(0.8f, Obj("midnight_black").GetComponent<LandyardUIColorButton>().toggle.transform.localScale.x);
+        Run("tap LandyardUIControl.ChangeModelColor 2", "wait 1");
+        Assert.Equal("lilac_purple", Obj("S9_phone").GetComponent<Animator>().CurrentState);
+        Assert.Equal(new[] { 0.7f, 0.7f, 0.8f }, mapper.uiControl.colorButtonPivot.GetComponentsInChildren<LandyardUIColorButton>().Select(b => b.toggle.transform.localScale.x));
+        Assert.Contains(Logged, l => l.EndsWith("item_name=ar-s9"));
+    }
+
+    [Theory]
+    [InlineData(true)]
+    [InlineData(false)]
+    public void UnveilShowPlaysTheVideoWithTheTorchFlickerThenLeaves(bool startMarker)
+    {
+        PlayerPrefs.SetInt("led-blink-interval", 300);
+        Enter("unveil");
+        Run("see unveil_ready", "wait 0.2");
+        Assert.True(Printed("OnReady") && !Printed("OnStart"));
+        Assert.NotNull(UnityEngine.Camera.main.GetComponent<PostProcessingBehaviour>().profile);
+        Run("lose unveil_ready");
+        if (startMarker) Run("see unveil_start");
+        else Host.Wait(6.5f);
+        Assert.Equal(!startMarker, !Printed("OnStart"));
+        Assert.True(Until(() => Printed("OnStart"), 1));
+        Assert.True(ARManager.unveilShow);
+        Assert.False(Obj("PortraitTargetMode").activeSelf);
+        Assert.True(Until(() => Printed("End Show"), 3));
+        Assert.True(Printed("[video] playing " + ContentDownloader.UnveilVideo0Path));
+        Assert.True(Obj("Sky").GetComponent<Renderer>().enabled);
+        Assert.Contains("SetFlashTorchMode(True)", Camera.Calls);
+        Assert.False(Camera.Torch);
+        Assert.Contains(Logged, l => l.EndsWith("item_name=ar-unveil"));
+        Assert.True(Until(() => SceneManager.GetActiveScene().name == "rsvp", 3));
+        Assert.False(ARManager.unveilShow);
+    }
+
+    [Theory]
+    [InlineData(true, 1000, 2)]
+    [InlineData(true, 0, 0)]
+    [InlineData(false, 1000, 0)]
+    public void TorchFlickersOnceEveryBlinkIntervalDuringTheUnveilPhase(bool unveil, int interval, int flashes)
+    {
+        PlayerPrefs.SetInt("led-blink-interval", interval);
+        ContentDownloader.isUnveil = unveil;
+        UnveilARManager manager = GenericSingletonClass<UnveilARManager>.Instance;
+        manager.ApplayServerParameterSetting();
+        manager.StarCameraFlashing();
+        Camera.Calls.Clear();
+        Host.Wait(0.9f, 0.1f);
+        Assert.DoesNotContain("SetFlashTorchMode(True)", Camera.Calls);
+        Host.Wait(1.6f, 0.1f);
+        Assert.Equal(flashes, Camera.Calls.Count(c => c == "SetFlashTorchMode(True)"));
+        Assert.Equal(flashes, Camera.Calls.Count(c => c == "SetFlashTorchMode(False)"));
+        manager.StopCameraFlashing();
+        Host.Wait(2.5f, 0.1f);
+        Assert.False(Camera.Torch);
+        Assert.DoesNotContain("SetFlashTorchMode(True)", Camera.Calls.Skip(flashes * 2));
+    }
+
+    [Theory]
+    [InlineData(0, true, "Deinit() Init(CAMERA_BACK) Start()", false)]
+    [InlineData(1, true, "", true)]
+    [InlineData(0, false, "", false)]
+    public void RetryButtonResetsTheCameraOrForcesTheShowByScanMode(int scanMode, bool unveilPhase, string calls, bool started)
+    {
+        PlayerPrefs.SetInt("camera-refresh-interval", 5000);
+        PlayerPrefs.SetFloat("camera-exposure-level-end", 1.5f);
+        PlayerPrefs.SetInt("led-blink-interval", 2000);
+        PlayerPrefs.SetInt("scan-mode", scanMode);
+        Enter("unveil");
+        UnveilARManager manager = GenericSingletonClass<UnveilARManager>.Instance;
+        Assert.Equal(new[] { 5f, 1.5f, 2f }, new[] { manager.camera_refresh_interval, manager.camera_exposure_level_end, manager.led_blink_interval });
+        ContentDownloader.isNorlenorUnveil = unveilPhase;
+        Camera.Calls.Clear();
+        Run("tap ARManager.OnRefreshARCamera", "wait 0.5");
+        Assert.Equal(calls, string.Join(" ", Camera.Calls.Where(c => !c.StartsWith("SetFlashTorchMode"))));
+        Assert.Equal(started, Printed("OnStart"));
+        Assert.Equal(started, ARManager.unveilShow);
+    }
+}
