@@ -360,6 +360,8 @@ public class ARContentManager : GenericSingletonClass<ARContentManager>
             // Loaded bundles are unloaded first, since Unity will not load a bundle while one with
             // the same name is still loaded.
             ReleaseContents();
+            // ReleaseContents clears the flag; set again so a second StartDownload stays refused.
+            bIsDownloading = true;
 
             // Every file counts as one unit, including cached ones that are skipped. With 2
             // bundles, 3 markers and 1 video this is 6, and halfway through the second bundle the

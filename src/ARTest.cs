@@ -74,9 +74,9 @@ public class ARTest : MonoBehaviour
 
     void SceneManager_sceneUnloaded(Scene arg0)
     {
-        if (arg0.name == "ARLoading")
+        if (arg0.name == "ARTest")
         {
-            ARTest.bIsLoading = false;
+            ARLoader.bIsLoading = false;
             SceneManager.sceneUnloaded -= SceneManager_sceneUnloaded;
         }
 
@@ -84,9 +84,9 @@ public class ARTest : MonoBehaviour
 
     IEnumerator LoadingARScene()
     {
-        ARTest.bIsLoading = true;
-        // bIsLoading stays true until a scene named "ARLoading" is unloaded; the handler then
-        // detaches itself.
+        ARLoader.bIsLoading = true;
+        // ARManager waits on this flag; it stays true until this "ARTest" scene is unloaded, and the
+        // handler then detaches itself.
         SceneManager.sceneUnloaded += SceneManager_sceneUnloaded;
 
         // The active scene is read before any additive load, so this is the loading scene that is

@@ -72,6 +72,8 @@ public class WifiAnimationControl : MonoBehaviour
         // MoveToCamera left it.
         wifiPivot.localRotation = Quaternion.identity;
         wifiPivot.localPosition = Vector3.zero;
+
+        CheckFrameRoutine = StartCoroutine(CheckAnimationFrame());
     }
 
     void GuideTapSetActive(bool value){
@@ -191,6 +193,8 @@ public class WifiAnimationControl : MonoBehaviour
 
             yield return null;
         }
+
+        PlayLoopRoutine = StartCoroutine(PlayLoop(loopAniFrame));
     }
 
     public void onClick()
@@ -203,5 +207,7 @@ public class WifiAnimationControl : MonoBehaviour
         // Set before stopping the loop so later taps return early.
         isRestrictClick = true;
         StopCoroutine(PlayLoopRoutine);
+
+        LoadingRoutine = StartCoroutine(WifiLoadingProgress(loadingTime));
     }
 }

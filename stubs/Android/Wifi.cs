@@ -33,12 +33,12 @@ namespace Android
         }
 
         // Joins JoinDelay game seconds later when the network is in range and the password fits.
-        internal static void Join(string ssid, string pass)
+        internal static void Join(string ssid, string pass, int security)
         {
             joining = ssid;
             joiningPass = pass;
             joinAt = Time.time + JoinDelay;
-            Host.Print("[wifi] connecting to " + ssid);
+            Host.Print("[wifi] connecting to " + ssid + " (security " + security + ")");
         }
 
         static void Tick()
@@ -82,7 +82,7 @@ namespace Android.com.mirebex.dev.wificonnectmodule
         public static int ConnectWifi(android.app.Activity context, string ssid, string pass, int security)
         {
             if (string.IsNullOrEmpty(ssid)) return -1;
-            DeviceWifi.Join(ssid, pass);
+            DeviceWifi.Join(ssid, pass, security);
             return DeviceWifi.Id(ssid);
         }
 
