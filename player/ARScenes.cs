@@ -17,7 +17,7 @@ public static class ARScenes
         Host.RegisterScene("lanyard", Lanyard);
     }
 
-    static T New<T>(string name, Component parent = null, bool active = true) where T : Component
+    internal static T New<T>(string name, Component parent = null, bool active = true) where T : Component
     {
         GameObject go = new GameObject(name);
         if (parent) go.transform.SetParent(parent.transform, false);

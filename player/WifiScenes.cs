@@ -2,6 +2,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 using Vuforia;
+using static ARScenes;
 
 public static class WifiScenes
 {
@@ -10,14 +11,6 @@ public static class WifiScenes
         Host.RegisterScene("wifi", Wifi);
         Host.RegisterScene("ARTest", () => New<ARTest>("ARTest").loadIndicator = New<Image>("LoadIndicator"));
         Host.RegisterScene("ARContentLoader", ContentLoader);
-    }
-
-    static T New<T>(string name, Component parent = null, bool active = true) where T : Component
-    {
-        GameObject go = new GameObject(name);
-        if (parent) go.transform.SetParent(parent.transform, false);
-        go.SetActive(active);
-        return go.GetComponent<T>() ?? go.AddComponent<T>();
     }
 
     static Animator Animated(string name, Component parent, string state = null)

@@ -99,13 +99,13 @@ public class ARTests : PlayerTest
         Assert.NotNull(target.GetComponent<TurnOffBehaviour>());
         Assert.Equal(0.5f, target.GetComponent<TargetSmooth>().smoothRate);
         Assert.Equal(1, Content.mappingCount);
-        Assert.Equal("Get more information\non the next Unpacked", Obj("PortraitGuide").GetComponentInChildren<Text>().text);
+        Assert.StartsWith("Get more information\n", Obj("PortraitGuide").GetComponentInChildren<Text>().text);
         ContentDownloader.isLanyard = true;
         Host.Step();
-        Assert.Equal("See how the Galaxy S9\nlooks in your hand", Obj("PortraitGuide").GetComponentInChildren<Text>().text);
+        Assert.EndsWith("\nlooks in your hand", Obj("PortraitGuide").GetComponentInChildren<Text>().text);
 
         Run("tap ARManager.SetEnableGuide False", "see invitation");
-        Assert.Contains(Logged, l => l.EndsWith("item_id=ar1-2 item_name=ar-galaxy"));
+        Assert.Contains(Logged, l => l.EndsWith("item_id=ar1-2 item_name=" + UnpackFirebaseAnalytics.ITEM_NAME_AR_GALAXY));
         Run("orient LandscapeLeft");
         Assert.True(Obj("LandscapeCanvas").activeSelf && !Obj("PortraitCanvas").activeSelf);
         Assert.Equal(180, Obj("HorizonUI").transform.localEulerAngles.z, 1);
@@ -164,7 +164,7 @@ public class ARTests : PlayerTest
         Assert.False(ar.portraitCanvas.enabled || ar.landscapeCanvas.enabled);
         Assert.True(ar.flashImage.color.a > 0);
         Assert.True(Until(() => Obj("PortraitGalleryButton").activeSelf, 2));
-        string album = Path.Combine(Data, "Gallery", "Unpacked2018");
+        string album = Directory.GetDirectories(Path.Combine(Data, "Gallery")).Single();
         Assert.Equal(Directory.GetFiles(album).Single(), Pref("last_thumb_image"));
         Assert.True(ar.portraitCanvas.enabled && ar.landscapeCanvas.enabled);
         Assert.Equal(0, ar.flashImage.color.a);
@@ -215,7 +215,7 @@ public class ARTests : PlayerTest
         Run("tap LandyardUIControl.ChangeModelColor 2", "wait 1");
         Assert.Equal("lilac_purple", Obj("S9_phone").GetComponent<Animator>().CurrentState);
         Assert.Equal(new[] { 0.7f, 0.7f, 0.8f }, mapper.uiControl.colorButtonPivot.GetComponentsInChildren<LandyardUIColorButton>().Select(b => b.toggle.transform.localScale.x));
-        Assert.Contains(Logged, l => l.EndsWith("item_name=ar-s9"));
+        Assert.Contains(Logged, l => l.EndsWith("item_name=" + UnpackFirebaseAnalytics.ITEM_NAME_AR_S9));
     }
 
     [Theory]

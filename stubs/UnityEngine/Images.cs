@@ -1,4 +1,4 @@
-// Stand-in for Unity textures, sprites and screen capture: PNG/JPEG decoding with StbImageSharp, PNG encoding with StbImageWriteSharp, a blank screen.
+// Stand-in for Unity textures, sprites, cameras and screen capture: PNG/JPEG decoding with StbImageSharp, PNG encoding with StbImageWriteSharp, a blank screen.
 using System;
 using System.IO;
 using StbImageSharp;
