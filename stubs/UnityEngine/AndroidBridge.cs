@@ -1,6 +1,6 @@
 // Stand-in for Unity's Android bridge (AndroidJavaObject, AndroidJavaClass, AndroidJavaProxy), calling the C# stand-ins of the Java classes.
 // Mapping: the Java class "a.b.C$D" (dot or slash form) is the C# type Android.a.b.C_D in this assembly (a nested type Android.a.b.C+D also
-// does). new AndroidJavaObject(name, args) calls its constructor; Call/Call<T>/Get<T> reach the wrapped object's public method, field or
+// does). new AndroidJavaObject(name, args) calls its constructor; Call/Call<T> reach the wrapped object's public method, field or
 // property of that exact name, CallStatic/GetStatic the type's static ones. Arguments that are AndroidJavaObjects are passed as the objects
 // they wrap (unless the parameter takes an AndroidJavaObject), proxies and delegates as they are; objects returned for an AndroidJavaObject
 // are wrapped. A Java class without a stand-in throws AndroidJavaException, as a missing class on a device does.
@@ -124,11 +124,6 @@ namespace UnityEngine
         public T CallStatic<T>(string methodName, params object[] args)
         {
             return Result<T>(Invoke(type, null, methodName, args));
-        }
-
-        public T Get<T>(string fieldName)
-        {
-            return Result<T>(Field(Target, obj, fieldName));
         }
 
         public T GetStatic<T>(string fieldName)

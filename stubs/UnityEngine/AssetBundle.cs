@@ -69,11 +69,6 @@ namespace UnityEngine
             return LoadAsset(name, typeof(Object));
         }
 
-        public T LoadAsset<T>(string name) where T : Object
-        {
-            return (T)LoadAsset(name, typeof(T));
-        }
-
         public Object LoadAsset(string name, Type type)
         {
             Func<string, string, bool> same = (a, b) => string.Equals(a, b, StringComparison.OrdinalIgnoreCase);

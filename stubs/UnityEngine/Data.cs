@@ -52,7 +52,6 @@ namespace UnityEngine
         }
 
         public static string GetString(string key) { return Get(key, ""); }
-        public static string GetString(string key, string defaultValue) { return Get(key, defaultValue); }
         public static int GetInt(string key) { return Get(key, 0); }
         public static int GetInt(string key, int defaultValue) { return Get(key, defaultValue); }
         public static float GetFloat(string key) { return Get(key, 0f); }

@@ -323,8 +323,6 @@ namespace UnityEngine
             foreach (Transform t in go.transform.root.gameObject.GetComponentsInChildren<Transform>(true)) t.gameObject.sceneHandle = KeptScene;
         }
 
-        internal static Transform TransformOf(Object o) { return o is GameObject ? ((GameObject)o).transform : ((Component)o).transform; }
-
         // ---- Instantiate ----
         internal static Object Clone(Object original, Transform parent)
         {
@@ -462,9 +460,6 @@ namespace UnityEngine
         {
             if (routine == null) return null;
             Coroutine c = new Coroutine { owner = owner, Root = routine };
-            string typeName = routine.GetType().Name;
-            int lt = typeName.IndexOf('<'), gt = typeName.IndexOf('>');
-            if (lt >= 0 && gt > lt) c.MethodName = typeName.Substring(lt + 1, gt - lt - 1);
             if (!owner.go.activeInHierarchy)
             {
                 Debug.LogError("Coroutine couldn't be started because the the game object '" + owner.name + "' is inactive!");
@@ -535,8 +530,6 @@ namespace UnityEngine
         {
             invokes.Add(new Invocation { target = mb, method = method, at = Time.time + time, repeat = repeat });
         }
-        internal static void CancelInvoke(MonoBehaviour mb, string method) { invokes.RemoveAll(i => i.target == mb && (method == null || i.method == method)); }
-        internal static bool IsInvoking(MonoBehaviour mb, string method) { return invokes.Any(i => i.target == mb && i.method == method); }
 
         // ---- scenes ----
         internal static string SceneName(int handle)
@@ -561,7 +554,7 @@ namespace UnityEngine
                 singleLoad = null;
                 if (!builders.ContainsKey(name)) { Debug.LogError("Scene '" + name + "' couldn't be loaded because it has not been added to the build settings"); return; }
                 foreach (GameObject go in objects.ToArray()) if (!go.destroyed && go.transform.parent == null && go.sceneHandle != KeptScene) DestroyNow(go);
-                foreach (int h in scenes.Keys.ToArray()) { Scene s = new Scene { handle = h }; scenes.Remove(h); SceneManager.RaiseUnloaded(s); }
+                foreach (int h in scenes.Keys.ToArray()) { Scene s = new Scene { handle = h }; SceneManager.RaiseUnloaded(s); scenes.Remove(h); }
                 Build(name, true);
             }
             foreach (KeyValuePair<string, AsyncOperation> load in sceneLoads.ToArray())
@@ -602,8 +595,6 @@ namespace UnityEngine
             scenes.Remove(from);
             SceneManager.RaiseUnloaded(new Scene { handle = from });
         }
-
-        internal static GameObject[] Roots(int handle) { return objects.Where(o => !o.destroyed && o.sceneHandle == handle && o.transform.parent == null).ToArray(); }
     }
 }
 
@@ -617,10 +608,6 @@ namespace UnityEngine.SceneManagement
         public string name { get { return Host.SceneName(handle); } }
         public bool isLoaded { get { return name != null; } }
         public bool IsValid() { return name != null; }
-        public int buildIndex { get { return handle; } }
-        public GameObject[] GetRootGameObjects() { return Host.Roots(handle); }
-        public static bool operator ==(Scene a, Scene b) { return a.handle == b.handle; }
-        public static bool operator !=(Scene a, Scene b) { return a.handle != b.handle; }
         public override bool Equals(object o) { return o is Scene && ((Scene)o).handle == handle; }
         public override int GetHashCode() { return handle; }
     }
@@ -633,8 +620,6 @@ namespace UnityEngine.SceneManagement
         internal static void RaiseUnloaded(Scene s) { if (sceneUnloaded != null) sceneUnloaded(s); }
 
         public static void LoadScene(string sceneName) { Host.RequestLoad(sceneName, null, false); }
-        public static void LoadScene(string sceneName, LoadSceneMode mode) { if (mode == LoadSceneMode.Additive) LoadSceneAsync(sceneName, mode); else LoadScene(sceneName); }
-        public static AsyncOperation LoadSceneAsync(string sceneName) { return LoadSceneAsync(sceneName, LoadSceneMode.Single); }
         public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode)
         {
             AsyncOperation op = new AsyncOperation();
@@ -642,7 +627,6 @@ namespace UnityEngine.SceneManagement
             else { Host.RequestLoad(sceneName, null, false); Host.Later(op.Finish); }
             return op;
         }
-        public static AsyncOperation UnloadSceneAsync(string sceneName) { return UnloadSceneAsync(GetSceneByName(sceneName)); }
         public static AsyncOperation UnloadSceneAsync(Scene scene)
         {
             AsyncOperation op = new AsyncOperation();
@@ -650,9 +634,7 @@ namespace UnityEngine.SceneManagement
             return op;
         }
         public static Scene GetActiveScene() { return new Scene { handle = Host.activeScene }; }
-        public static bool SetActiveScene(Scene scene) { if (!scene.IsValid()) return false; Host.activeScene = scene.handle; return true; }
         public static Scene GetSceneByName(string name) { return new Scene { handle = Host.SceneHandle(name) }; }
         public static void MergeScenes(Scene sourceScene, Scene destinationScene) { Host.Merge(sourceScene.handle, destinationScene.handle); }
-        public static int sceneCount { get { return Host.SceneNames().Count(); } }
     }
 }

@@ -85,19 +85,9 @@ namespace UnityEngine
             }
         }
 
-        public void Apply(bool updateMipmaps = true, bool makeNoLongerReadable = false)
-        {
-        }
-
         public Color32[] GetPixels32()
         {
             return (Color32[])pixels.Clone();
-        }
-
-        public void SetPixels32(Color32[] colors)
-        {
-            if (colors.Length != pixels.Length) throw new ArgumentException("Array size must be at least width*height");
-            colors.CopyTo(pixels, 0);
         }
     }
 

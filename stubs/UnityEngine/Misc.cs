@@ -1,7 +1,6 @@
 // Stand-in for Unity's player services: Time, Input, Screen, SystemInfo, Debug, Application and attributes.
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 
 namespace UnityEngine
@@ -13,13 +12,9 @@ namespace UnityEngine
 
     public static class Time
     {
-        static Stopwatch clock = Stopwatch.StartNew();
         public static float time { get; private set; }
         public static float deltaTime { get; private set; }
-        public static float unscaledDeltaTime { get { return deltaTime; } }
-        public static float timeScale = 1f;
         public static int frameCount { get; private set; }
-        public static float realtimeSinceStartup { get { return (float)clock.Elapsed.TotalSeconds; } }
         internal static void Advance(float dt) { deltaTime = dt; time += dt; frameCount++; }
         internal static void Restart() { time = 0; deltaTime = 0; frameCount = 0; }
     }
@@ -27,7 +22,6 @@ namespace UnityEngine
     public class Gyroscope
     {
         public bool enabled;
-        public Quaternion attitude = Quaternion.identity;
     }
 
     public static class Input
@@ -39,12 +33,9 @@ namespace UnityEngine
         public static DeviceOrientation deviceOrientation { get; internal set; }
         public static Gyroscope gyro = new Gyroscope();
         public static bool GetKeyDown(KeyCode key) { return keysDown.Contains(key); }
-        public static bool GetKey(KeyCode key) { return keysDown.Contains(key); }
         public static bool GetKeyDown(string name) { KeyCode k; return Enum.TryParse(name, true, out k) && keysDown.Contains(k); }
         public static bool GetMouseButtonDown(int button) { return down[button]; }
         public static bool GetMouseButtonUp(int button) { return up[button]; }
-        public static bool GetMouseButton(int button) { return held[button]; }
-        public static int touchCount { get { return held[0] ? 1 : 0; } }
 
         internal static void Click(Vector3 position)
         {
@@ -74,7 +65,6 @@ namespace UnityEngine
         public static int width = 1080;
         public static int height = 1920;
         public static ScreenOrientation orientation = ScreenOrientation.Portrait;
-        public static float dpi = 420;
         public static int sleepTimeout;
     }
 
@@ -82,14 +72,11 @@ namespace UnityEngine
     {
         public static string deviceModel = "Stand-in Phone";
         public static string operatingSystem = "Android OS 9 / API-28";
-        public static string deviceUniqueIdentifier = "standin-device";
     }
 
     public static class Debug
     {
         public static void Log(object message) { Host.Print(message == null ? "Null" : message.ToString()); }
-        public static void LogFormat(string format, params object[] args) { Log(string.Format(format, args)); }
-        public static void LogWarning(object message) { Host.Print("[warning] " + message); }
         public static void LogError(object message) { Host.Print("[error] " + message); }
         public static void LogException(Exception e) { Host.Print("[exception] " + e); }
     }
@@ -114,7 +101,6 @@ namespace UnityEngine
             Host.QuitRequested = true;
             Host.Print("[quit]");
         }
-        public static void CaptureScreenshot(string filename) { ScreenCapture.CaptureScreenshot(filename); }
         /// <summary>An advertising-id stand-in: one id per install, kept in the data folder; answers on the next frame.</summary>
         public static bool RequestAdvertisingIdentifierAsync(AdvertisingIdentifierCallback callback)
         {
@@ -131,12 +117,9 @@ namespace UnityEngine
     {
         public Type m_Type0, m_Type1;
         public RequireComponent(Type requiredComponent) { m_Type0 = requiredComponent; }
-        public RequireComponent(Type requiredComponent, Type requiredComponent2) { m_Type0 = requiredComponent; m_Type1 = requiredComponent2; }
     }
     [AttributeUsage(AttributeTargets.Field)] public class PropertyAttribute : Attribute { }
     public sealed class HeaderAttribute : PropertyAttribute { public HeaderAttribute(string header) { } }
     public sealed class RangeAttribute : PropertyAttribute { public RangeAttribute(float min, float max) { } }
-    public sealed class TooltipAttribute : PropertyAttribute { public TooltipAttribute(string tooltip) { } }
     [AttributeUsage(AttributeTargets.Field)] public sealed class SerializeField : Attribute { }
-    [AttributeUsage(AttributeTargets.Field)] public sealed class HideInInspector : Attribute { }
 }

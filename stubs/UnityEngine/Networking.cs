@@ -19,11 +19,6 @@ namespace UnityEngine.Networking
             lock (pending) pending.Add(t);
         }
 
-        public static int InFlight
-        {
-            get { lock (pending) { pending.RemoveAll(t => t.IsCompleted); return pending.Count; } }
-        }
-
         // Blocks until every request in flight has finished or the time is up; true when none is left.
         public static bool WaitAll(int milliseconds)
         {
@@ -206,7 +201,6 @@ namespace UnityEngine.Networking
     {
         public UnityWebRequest webRequest;
         public override bool isDone { get { return webRequest.isDone; } }
-        public override float progress { get { return webRequest.downloadProgress; } }
     }
 
     public class DownloadHandler : IDisposable
@@ -265,10 +259,6 @@ namespace UnityEngine.Networking
 
     public class DownloadHandlerScript : DownloadHandler
     {
-        public DownloadHandlerScript()
-        {
-        }
-
         public DownloadHandlerScript(byte[] preallocatedBuffer)
         {
         }
@@ -332,11 +322,8 @@ namespace UnityEngine
 
         public override bool keepWaiting { get { return !isDone; } }
         public bool isDone { get { return request.isDone; } }
-        public string url { get { return request.url; } }
         public string error { get { return request.error; } }
-        public float progress { get { return request.downloadProgress; } }
         public byte[] bytes { get { return isDone ? request.downloadHandler.data : new byte[0]; } }
-        public string text { get { return isDone ? request.downloadHandler.text : ""; } }
         public AssetBundle assetBundle { get { return DownloadHandlerAssetBundle.GetContent(request); } }
 
         public void Dispose()
@@ -353,11 +340,6 @@ namespace UnityEngine
         public void AddField(string fieldName, string value)
         {
             fields.Add(Uri.EscapeDataString(fieldName) + "=" + Uri.EscapeDataString(value ?? ""));
-        }
-
-        public void AddField(string fieldName, int i)
-        {
-            AddField(fieldName, i.ToString());
         }
     }
 

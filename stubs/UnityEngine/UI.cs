@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using UnityEngine.Events;
 
 namespace UnityEngine
 {
@@ -24,10 +23,6 @@ namespace UnityEngine
 
     public class Font : Object
     {
-        public Font()
-        {
-        }
-
         public Font(string name)
         {
             this.name = name;
@@ -248,16 +243,6 @@ namespace UnityEngine.UI
 
     public class Selectable : Behaviour
     {
-        public bool interactable = true;
-    }
-
-    public class Button : Selectable
-    {
-        public class ButtonClickedEvent : UnityEvent
-        {
-        }
-
-        public ButtonClickedEvent onClick = new ButtonClickedEvent();
     }
 
     public class Slider : Selectable
@@ -281,7 +266,6 @@ namespace UnityEngine.Events
         List<UnityAction> calls = new List<UnityAction>();
         public void AddListener(UnityAction call) { calls.Add(call); }
         public void RemoveListener(UnityAction call) { calls.Remove(call); }
-        public void RemoveAllListeners() { calls.Clear(); }
         public void Invoke() { foreach (UnityAction a in calls.ToArray()) a(); }
     }
 
@@ -290,8 +274,6 @@ namespace UnityEngine.Events
     {
         List<UnityAction<T0>> calls = new List<UnityAction<T0>>();
         public void AddListener(UnityAction<T0> call) { calls.Add(call); }
-        public void RemoveListener(UnityAction<T0> call) { calls.Remove(call); }
-        public void RemoveAllListeners() { calls.Clear(); }
         public void Invoke(T0 arg0) { foreach (UnityAction<T0> a in calls.ToArray()) a(arg0); }
     }
 }

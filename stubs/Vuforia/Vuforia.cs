@@ -98,7 +98,6 @@ namespace Vuforia
         public bool Init(CameraDirection direction) { return Record("Init(" + direction + ")"); }
         public bool Deinit() { return Record("Deinit()"); }
         public bool Start() { return Record("Start()"); }
-        public bool Stop() { return Record("Stop()"); }
         public bool SelectVideoMode(CameraDeviceMode mode) { return Record("SelectVideoMode(" + mode + ")"); }
 
         public bool SetField(string key, string value)
@@ -219,8 +218,6 @@ namespace Vuforia
             handlers.Add(handler);
             handler.OnTrackableStateChanged(Status.NO_POSE, CurrentStatus);
         }
-
-        public bool UnregisterTrackableEventHandler(ITrackableEventHandler handler) { return handlers.Remove(handler); }
 
         internal void SetStatus(Status status)
         {
