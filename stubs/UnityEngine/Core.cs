@@ -256,7 +256,6 @@ namespace UnityEngine
     {
         internal MonoBehaviour owner;
         internal Stack<IEnumerator> stack = new Stack<IEnumerator>();
-        internal IEnumerator Root;
         internal object waitOn;
         internal int waitFrame;
         internal float waitUntil;

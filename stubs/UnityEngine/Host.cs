@@ -459,7 +459,7 @@ namespace UnityEngine
         internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine)
         {
             if (routine == null) return null;
-            Coroutine c = new Coroutine { owner = owner, Root = routine };
+            Coroutine c = new Coroutine { owner = owner };
             if (!owner.go.activeInHierarchy)
             {
                 Debug.LogError("Coroutine couldn't be started because the the game object '" + owner.name + "' is inactive!");
