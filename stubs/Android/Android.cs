@@ -80,7 +80,6 @@ namespace Android.android.app
         {
             internal string title, message, yes, no;
             internal AndroidJavaProxy onYes, onNo;
-            internal bool cancelable = true;
 
             public Builder(Activity context)
             {
@@ -88,7 +87,7 @@ namespace Android.android.app
 
             public Builder setTitle(string text) { title = text; return this; }
             public Builder setMessage(string text) { message = text; return this; }
-            public Builder setCancelable(bool value) { cancelable = value; return this; }
+            public Builder setCancelable(bool value) { return this; }
             public Builder setPositiveButton(string text, AndroidJavaProxy listener) { yes = text; onYes = listener; return this; }
             public Builder setNegativeButton(string text, AndroidJavaProxy listener) { no = text; onNo = listener; return this; }
             public AlertDialog create() { return new AlertDialog(this); }

@@ -27,7 +27,7 @@ namespace UnityEngine
     public static class Input
     {
         internal static HashSet<KeyCode> keysDown = new HashSet<KeyCode>();
-        static bool[] down = new bool[3], up = new bool[3], held = new bool[3];
+        static bool[] down = new bool[3], up = new bool[3];
         static bool releaseNext;
         public static Vector3 mousePosition { get; private set; }
         public static DeviceOrientation deviceOrientation { get; internal set; }
@@ -40,7 +40,7 @@ namespace UnityEngine
         internal static void Click(Vector3 position)
         {
             mousePosition = position;
-            down[0] = held[0] = true;
+            down[0] = true;
             releaseNext = true;
         }
         internal static void EndFrame()
@@ -48,12 +48,12 @@ namespace UnityEngine
             keysDown.Clear();
             up[0] = false;
             if (down[0]) { down[0] = false; return; }
-            if (releaseNext) { releaseNext = false; held[0] = false; up[0] = true; }
+            if (releaseNext) { releaseNext = false; up[0] = true; }
         }
         internal static void Clear()
         {
             keysDown.Clear();
-            down = new bool[3]; up = new bool[3]; held = new bool[3];
+            down = new bool[3]; up = new bool[3];
             releaseNext = false;
             deviceOrientation = DeviceOrientation.Portrait;
             gyro = new Gyroscope();
