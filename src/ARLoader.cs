@@ -20,6 +20,20 @@ public class ARLoader : MonoBehaviour
     void Start()
     {
 
+        ContentDownloader.InvitationMarkerXmlPath = @"invitation-marker";
+        ContentDownloader.LanyardMarkerXmlPath = @"lanyard-marker";
+        ContentDownloader.WifiMarkerXmlPath = @"wifi-marker";
+        ContentDownloader.UnveilMarkerXmlPath = @"unveil-marker";
+
+        // Android paths inside the APK, read through the jar file scheme.
+        ContentDownloader.InvitationVideo0Path = @"jar:file://" + Application.dataPath + "!/assets/invitation/video/invitation.mp4";
+        ContentDownloader.UnveilVideo0Path = @"jar:file://" + Application.dataPath + "!/assets/unveil/video/unveil-0.mp4";
+
+        ContentDownloader.InvitationPath = @"jar:file://" + Application.dataPath + "!/assets/invitation/android/invitation";
+        ContentDownloader.LanyardPath = @"jar:file://" + Application.dataPath + "!/assets/lanyard/android/lanyard";
+        ContentDownloader.WifiPath = @"jar:file://" + Application.dataPath + "!/assets/wifi/android/wifi";
+        ContentDownloader.UnveilPath = @"jar:file://" + Application.dataPath + "!/assets/unveil/android/unveil";
+
         GenericSingletonClass<UnveilARManager>.Instance.ApplayServerParameterSetting();
 
         GenericSingletonClass<ARContentManager>.Instance.ReleaseContents(true);

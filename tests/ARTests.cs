@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using Android.android.app;
 using UnityEngine;
 using UnityEngine.PostProcessing;
 using UnityEngine.SceneManagement;
@@ -10,13 +11,12 @@ using Xunit;
 
 public class ARTests : PlayerTest
 {
-    static string Shipped(string path) { return Path.Combine(Host.StreamingAssetsFolder, path); }
     static GameObject Obj(string name) { return Host.Live().First(g => g.name == name); }
     static ARContentManager Content { get { return GenericSingletonClass<ARContentManager>.Instance; } }
     static CameraDevice Camera { get { return CameraDevice.Instance; } }
     static string[] Logged { get { return Firebase.Analytics.FirebaseAnalytics.Logged.ToArray(); } }
 
-    // The phase flags as the timetable sets them, and the content paths of the shipped bundles, markers and videos.
+    // The phase flags as the timetable sets them.
     static void Phase(string phase)
     {
         ContentDownloader.isInvitation = phase == "invitation";
@@ -24,14 +24,6 @@ public class ARTests : PlayerTest
         ContentDownloader.isUnveil = phase == "wifi" || phase == "unveil";
         ContentDownloader.isNorlenorUnveil = phase == "unveil";
         ContentDownloader.isLanyard = phase == "lanyard";
-        foreach (string kind in new[] { "Invitation", "Wifi", "Unveil", "Lanyard" })
-        {
-            string k = kind.ToLowerInvariant();
-            typeof(ContentDownloader).GetField(kind + "Path").SetValue(null, Shipped(k + "/android/" + k));
-            typeof(ContentDownloader).GetField(kind + "MarkerXmlPath").SetValue(null, Shipped(k + "/marker/" + k + "-marker.xml"));
-        }
-        ContentDownloader.InvitationVideo0Path = Shipped("video/invitation.mp4");
-        ContentDownloader.UnveilVideo0Path = Shipped("video/unveil-0.mp4");
     }
 
     // Starts AR from its loading scene and waits until Vuforia runs and the markers are mapped.
@@ -66,6 +58,27 @@ public class ARTests : PlayerTest
         }
     }
 
+    [Fact]
+    public void AGuestWhoRefusedTheUpdateSeesTheShippedWifiContent()
+    {
+        Event["dday"]["date"] = 30;
+        Serve();
+        Host.Start("Splash");
+        Assert.True(Until(() => AlertDialog.Current != null));
+        Run("dialog NO");
+        Assert.True(Until(() => SceneManager.GetActiveScene().name == "rsvp"));
+        Run("wait 1", "swipe down", "type firstname Ada", "type surname Lovelace", "type passcode ENGINEROOM", "tap RegisterView.Regist");
+        Assert.True(Until(() => Pref("qrimage") == "Y"));
+
+        Restart();
+        Host.Start("Splash");
+        Assert.True(Until(() => Find<TargetEventHandler>() != null && !ARLoader.bIsLoading));
+        Assert.All(Content.GetBundleList(), b => Assert.StartsWith(Application.streamingAssetsPath, b.filepath));
+        Assert.Equal(new[] { "unveil_ready", "unveil_start", "wifi" }, UnityEngine.Object.FindObjectsOfType<ImageTargetBehaviour>().Select(t => t.TrackableName).OrderBy(n => n));
+        Run("tap ARManager.SetEnableGuide False", "see wifi");
+        Assert.True(Obj("WifiIcon").GetComponent<Renderer>().enabled);
+    }
+
     [Theory]
     [InlineData("invitation", "invitaton", "invitation")]
     [InlineData("wifi", "wifi unveil", "wifi unveil")]
@@ -79,8 +92,8 @@ public class ARTests : PlayerTest
         Host.Step();
         Assert.Equal(bundles, string.Join(" ", Content.GetBundleList().Select(b => b.filename)));
         Assert.Equal(markers, string.Join(" ", Content.GetMakerList().Select(b => b.filename)));
-        Assert.All(Content.GetBundleList(), b => Assert.True(File.Exists(b.filepath), b.filepath));
-        Assert.All(Content.GetMakerList(), m => Assert.True(File.Exists(m.filepath), m.filepath));
+        Assert.All(Content.GetBundleList(), b => Assert.True(File.Exists(b.filepath.Replace(Application.streamingAssetsPath, Host.StreamingAssetsFolder)), b.filepath));
+        Assert.All(Content.GetMakerList(), m => Assert.True(DataSet.Exists(m.filepath), m.filepath));
     }
 
     [Fact]

@@ -31,8 +31,15 @@ public abstract class PlayerTest : IDisposable
                     if (!f.IsLiteral && !f.IsInitOnly) initial[f] = f.GetValue(null);
             }
         }
+        Restart();
+    }
+
+    /// <summary>A new start of the app on the same data folder: the project's statics as at load, every scene registered.</summary>
+    protected void Restart()
+    {
         foreach (KeyValuePair<FieldInfo, object> f in initial) f.Key.SetValue(null, f.Value);
         Program.Setup(Data);
+        if (Service != null) ClientManager.SERVER_HOST = Service.Urls.First();
         Host.Output = line => { lock (Output) Output.Add(line); };
     }
 

@@ -320,7 +320,7 @@ namespace UnityEngine.Video
         public double length = 1;
     }
 
-    // Prepare succeeds when the clip is set or the url names an existing file; playback lasts the clip's length or one second for a url.
+    // Prepare succeeds when the clip is set or the url names an existing file (a jar:file url one of the shipped StreamingAssets); playback lasts the clip's length or one second for a url.
     public class VideoPlayer : MonoBehaviour
     {
         public delegate void EventHandler(VideoPlayer source);
@@ -382,7 +382,8 @@ namespace UnityEngine.Video
             if (preparing)
             {
                 preparing = false;
-                string path = videoUrl != null && videoUrl.StartsWith("file://") ? videoUrl.Substring(7) : videoUrl;
+                string path = videoUrl != null && videoUrl.StartsWith("file://") ? videoUrl.Substring(7) : videoUrl, jar = Application.streamingAssetsPath + "/";
+                if (path != null && path.StartsWith(jar, StringComparison.Ordinal)) path = Path.Combine(Host.StreamingAssetsFolder, path.Substring(jar.Length));
                 if (source == VideoSource.VideoClip ? videoClip == null : string.IsNullOrEmpty(path) || !File.Exists(path))
                 {
                     isPlaying = false;
