@@ -346,8 +346,6 @@ public class ARContentManager : GenericSingletonClass<ARContentManager>
         float maxProgress = 0;
         float totalProgress = 0;
 
-        // Stays true if a download fails, because the failure paths use yield break before it is
-        // reset at the end.
         bIsDownloading = true;
 
         // With no registered files this branch does nothing and the run falls through to "finish"
@@ -394,6 +392,7 @@ public class ARContentManager : GenericSingletonClass<ARContentManager>
 
                 if (www.isNetworkError || www.isHttpError)
                 {
+                    bIsDownloading = false;
                     onfailed(www.error);
                     yield break;
                 }
@@ -446,6 +445,7 @@ public class ARContentManager : GenericSingletonClass<ARContentManager>
 
                     if (www.isNetworkError || www.isHttpError)
                     {
+                        bIsDownloading = false;
                         onfailed(www.error);
                         yield break;
                     }
@@ -495,6 +495,7 @@ public class ARContentManager : GenericSingletonClass<ARContentManager>
 
                     if (www.isNetworkError || www.isHttpError)
                     {
+                        bIsDownloading = false;
                         onfailed(www.error);
                         yield break;
                     }

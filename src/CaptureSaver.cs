@@ -47,6 +47,7 @@ public class CaptureSaver : MonoBehaviour
         captureCamera.targetTexture = null;
 
         Destroy(rt);
+        StartCoroutine(Encode(_screenshot));
 
         yield return 0;
     }

@@ -564,8 +564,7 @@ public class ContentDownloader : MonoBehaviour
 
     protected virtual void OnServerAPIEventHandler(object sender, ServerAPIEventArgs e)
     {
-        // Unlike the other statuses, the assetbundle reply is used without checking meta.code.
-        if (e.Status == "assetbundle")
+        if (e.Status == "assetbundle" && e.MetadataContent.meta.code == 200)
         {
             PlayerPrefs.SetString("download-error", e.MetadataContent.result.messages.download_error);
             PlayerPrefs.SetString("downloading", e.MetadataContent.result.messages.downloading);

@@ -23,9 +23,8 @@ public class ContentUpdatePopup: MonoBehaviour
 
   void Update()
   {
-    // Runs every frame to keep the popup first among its siblings, which draws it behind later
-    // siblings.
-    this.GetComponent<RectTransform>().SetAsFirstSibling();
+    // Runs every frame to keep the popup last among its siblings, which draws it over them.
+    this.GetComponent<RectTransform>().SetAsLastSibling();
   }
 
   void OnDestroy()

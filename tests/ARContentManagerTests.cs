@@ -38,11 +38,16 @@ public class ARContentManagerTests : ServiceTest
     [Fact]
     public void ContentLoaderScreenDownloadsMapsAndClearsTheRegisteredFiles()
     {
-        Serve();
+        string served = Path.Combine(ContentCopy(), "invitation", "video", "invitation.mp4");
+        File.Move(served, served + ".off");
+        Serve(Path.Combine(Data, "content"));
         Connect();
         Host.Start("ARContentLoader");
         Run("wait 0.2", "tap ARContentLoader.StartDownload");
         Text status = GameObject.Find("DownloadStatus").GetComponent<Text>();
+        Assert.True(Until(() => status.text.StartsWith("Download Failed"), 10));
+        File.Move(served + ".off", served);
+        Run("tap ARContentLoader.StartDownload");
         Assert.True(Until(() => GameObject.Find("invitation")?.GetComponent<TargetEventHandler>() || status.text.StartsWith("Download Failed"), 10));
         Assert.Equal("Download Complete", status.text);
         Assert.Equal(1, Find<Slider>().value);

@@ -66,6 +66,8 @@ public class ContentTests : ServiceTest
         Assert.Null(AlertDialog.Current);
         ContentUpdatePopup popup = Find<ContentUpdatePopup>();
         Assert.Equal("Downloading AR content...", popup.downloadText.text);
+        Host.Step();
+        Assert.Equal(popup.transform.parent.childCount - 1, popup.transform.GetSiblingIndex());
         Assert.True(Until(() => !AuthUser.Updating));
         Assert.Equal("100%", popup.debugText.text);
         Host.Wait(1.1f);
@@ -95,17 +97,8 @@ public class ContentTests : ServiceTest
     [Fact]
     public void ChecksumMismatchFailsTheUpdateAndRetryFetchesTheRest()
     {
-        string copy = Path.Combine(Data, "content");
-        foreach (string f in Directory.GetFiles(content, "*", SearchOption.AllDirectories))
-        {
-            string to = Path.Combine(copy, Path.GetRelativePath(content, f));
-            Directory.CreateDirectory(Path.GetDirectoryName(to));
-            File.Copy(f, to);
-        }
-        string file = Path.Combine(Data, "event.json");
-        File.WriteAllText(file, Event.ToJsonString());
-        Service = EventService.EventServer.Start("http://127.0.0.1:0", file, copy);
-        ClientManager.SERVER_HOST = Service.Urls.First();
+        string copy = ContentCopy();
+        Serve(copy);
         StartUntilUpdateOffered();
         string xml = Path.Combine(copy, "lanyard", "marker", "lanyard-marker.xml");
         byte[] offered = File.ReadAllBytes(xml);

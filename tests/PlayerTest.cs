@@ -43,14 +43,27 @@ public abstract class PlayerTest : IDisposable
         Host.Output = line => { lock (Output) Output.Add(line); };
     }
 
-    /// <summary>Starts the event service over Event (edited first when a test needs other data).</summary>
-    protected string Serve()
+    /// <summary>Starts the event service over Event (edited first when a test needs other data), with its content files from contentDir when given.</summary>
+    protected string Serve(string contentDir = null)
     {
         string file = Path.Combine(Data, "event.json");
         File.WriteAllText(file, Event.ToJsonString());
-        Service = EventService.EventServer.Start("http://127.0.0.1:0", file);
+        Service = EventService.EventServer.Start("http://127.0.0.1:0", file, contentDir);
         ClientManager.SERVER_HOST = Service.Urls.First();
         return ClientManager.SERVER_HOST;
+    }
+
+    /// <summary>A copy of the service's content files that a test may change.</summary>
+    protected string ContentCopy()
+    {
+        string content = Path.Combine(AppContext.BaseDirectory, "content"), copy = Path.Combine(Data, "content");
+        foreach (string f in Directory.GetFiles(content, "*", SearchOption.AllDirectories))
+        {
+            string to = Path.Combine(copy, Path.GetRelativePath(content, f));
+            Directory.CreateDirectory(Path.GetDirectoryName(to));
+            File.Copy(f, to);
+        }
+        return copy;
     }
 
     protected static string Pref(string key) { return PlayerPrefs.GetString(key); }

@@ -100,17 +100,16 @@ public class ShareTests : PlayerTest
     }
 
     [Fact]
-    public void SaveCaptureRendersTheCameraIntoItsTexture()
+    public void SaveCaptureWritesTheScreenIntoTheGalleryAlbum()
     {
-        CaptureSaver saver = StartScreen<CaptureSaver>("ARScene");
-        Camera camera = saver.captureCamera;
-        int renders = camera.Renders;
+        StartScreen<CaptureSaver>("ARScene");
         Run("tap CaptureSaver.SaveCapture");
-        Host.Wait(0.2f);
-        Assert.Equal(renders + 1, camera.Renders);
-        Assert.Null(camera.targetTexture);
-        Assert.Null(RenderTexture.active);
-        Assert.Equal(Screen.width * Screen.height, saver._screenshot.GetPixels32().Count(p => p.a == 255));
+        Assert.True(Until(() => Printed("[broadcast]")));
+        string saved = Directory.GetFiles(Path.Combine(Data, "Gallery", "Camera", "Lormevel")).Single();
+        Assert.True(Printed("act=android.intent.action.MEDIA_SCANNER_SCAN_FILE dat=file://" + saved + " }"));
+        Texture2D png = new Texture2D(2, 2);
+        Assert.True(png.LoadImage(File.ReadAllBytes(saved)));
+        Assert.Equal(Screen.width, png.width);
     }
 
     [Fact]

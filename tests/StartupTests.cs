@@ -59,7 +59,7 @@ public class StartupTests : ServiceTest
         Assert.Equal(200, Reply("s10").Metadata.meta.code);
     }
 
-    // wrong: a token the service never issued (302); expire: a token past its lifetime (301); unknown: a uid the service does not know (A20 303 -> A10).
+    // A rejected reply changes nothing stored. wrong: a token the service never issued (302); expire: a token past its lifetime (301); unknown: a uid the service does not know (A20 303 -> A10).
     [Theory]
     [InlineData("S10", "wrong", "s10:302 a20:200")]
     [InlineData("S20", "expire", "s20:301 a20:200")]
@@ -71,6 +71,7 @@ public class StartupTests : ServiceTest
         Event["token-lifetime-seconds"] = provoke == "expire" ? 1 : 86400;
         Serve();
         ClientManager.GetInstance.Init();
+        ContentDownloader.GetInstance.Init();
         PlayerPrefs.SetString("x-unpacked-uid", "device-1");
         ClientManager.GetInstance.ServerAPI_A10("device-1", "Android", "9", "Phone", "STAR_UNPK", "push");
         Assert.True(Until(() => PlayerPrefs.HasKey("x-unpacked-token")));
@@ -79,12 +80,15 @@ public class StartupTests : ServiceTest
         else PlayerPrefs.SetString("x-unpacked-token", "wrong");
         if (provoke == "unknown") PlayerPrefs.SetString("x-unpacked-uid", "device-2");
         string before = Pref("x-unpacked-token");
+        PlayerPrefs.SetString("downloading", "kept");
         Action call = () => typeof(ClientManager).GetMethod("ServerAPI_" + api).Invoke(ClientManager.GetInstance, null);
         call();
         int n = expected.Split(' ').Length;
         Assert.True(Until(() => Args.Count >= n));
         Host.Wait(0.5f);
         Assert.Equal(expected, Replies);
+        Assert.False(Printed("[exception]"));
+        Assert.Equal("kept", Pref("downloading"));
         Assert.NotEqual(before, Pref("x-unpacked-token"));
         call();
         Assert.True(Until(() => Args.Count > n));

@@ -157,7 +157,7 @@ namespace UnityEngine
         public int childCount { get { return children.Count; } }
         public Transform GetChild(int index) { return children[index]; }
         public IEnumerator GetEnumerator() { return children.ToList().GetEnumerator(); }
-        public void SetAsFirstSibling() { SetSiblingIndex(0); }
+        public void SetAsLastSibling() { SetSiblingIndex(int.MaxValue); }
         public int GetSiblingIndex() { return parentTransform == null ? 0 : parentTransform.children.IndexOf(this); }
         public void SetSiblingIndex(int index)
         {
