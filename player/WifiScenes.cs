@@ -60,6 +60,8 @@ public static class WifiScenes
         Canvas canvas = New<Canvas>("Canvas");
         l.ProgressBar = New<Slider>("ProgressBar", canvas);
         l.downloadStatus = New<Text>("DownloadStatus", canvas);
+        // The asset the served invitation bundle lists, as the bundle's data would hold it.
+        Host.RegisterPrefab("InvitationLayout", Host.MakePrefab(new GameObject("InvitationLayout")));
         // The developer's content list and credentials, given once the screen's Start has cleared the lists.
         Host.Later(() => Host.Later(() =>
         {

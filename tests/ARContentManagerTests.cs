@@ -49,7 +49,7 @@ public class ARContentManagerTests : ServiceTest
         File.Move(served + ".off", served);
         Run("tap ARContentLoader.StartDownload");
         Assert.True(Until(() => GameObject.Find("invitation")?.GetComponent<TargetEventHandler>() || status.text.StartsWith("Download Failed"), 10));
-        Assert.Equal("Download Complete", status.text);
+        Assert.StartsWith("Download Complete", status.text);
         Assert.Equal(1, Find<Slider>().value);
         string marker = Path.Combine(Folder("Marker"), "invitation-marker.xml"), video = Path.Combine(Folder("Videos"), "invitation.mp4");
         Assert.Equal(File.ReadAllText(Path.Combine(System.AppContext.BaseDirectory, "content/invitation/marker/invitation-marker.xml")), File.ReadAllText(marker));
@@ -121,18 +121,18 @@ public class ARContentManagerTests : ServiceTest
     [Fact]
     public void BundleAssetsAreInstantiatedOnce()
     {
-        Directory.CreateDirectory(Path.Combine(Data, "android"));
-        File.WriteAllText(Path.Combine(Data, "android", "props"), "Assets/Scenes/props.unity\nAssets/Prefabs/Lamp.prefab\n");
-        Host.RegisterPrefab("Lamp", Host.MakePrefab(new GameObject("Lamp")));
-        Manager.SetServerUri(Data + "/");
-        Manager.Add_AssetBundle("props", "");
-        Assert.Equal("done", Download());
-        Transform parent = new GameObject("Contents").transform;
-
-        Assert.Equal(1, Manager.ActivateGameObjects(parent));
-        Assert.Equal(0, Manager.ActivateGameObjects(parent));
-        Assert.Equal(new[] { "Lamp" }, parent.Cast<Transform>().Select(t => t.name));
-        Assert.Same(parent.GetChild(0).gameObject, Manager.GetActivateObject("props").Single());
+        Serve();
+        Connect();
+        Host.Start("ARContentLoader");
+        Text status = GameObject.Find("DownloadStatus").GetComponent<Text>();
+        for (int run = 0; run < 2; run++)
+        {
+            Run("wait 0.2", "tap ARContentLoader.StartDownload");
+            Assert.True(Until(() => status.text == "Download Complete\nInvitationLayout", 10));
+        }
+        Transform parent = Find<ARContentLoader>().transform;
+        Assert.Equal(new[] { "InvitationLayout" }, parent.Cast<Transform>().Select(t => t.name));
+        Assert.Same(parent.GetChild(0).gameObject, Manager.GetActivateObject("invitation").Single());
     }
 
     [Fact]
