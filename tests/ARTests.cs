@@ -16,26 +16,6 @@ public class ARTests : PlayerTest
     static CameraDevice Camera { get { return CameraDevice.Instance; } }
     static string[] Logged { get { return Firebase.Analytics.FirebaseAnalytics.Logged.ToArray(); } }
 
-    // The phase flags as the timetable sets them.
-    static void Phase(string phase)
-    {
-        ContentDownloader.isInvitation = phase == "invitation";
-        ContentDownloader.isWifi = phase == "wifi";
-        ContentDownloader.isUnveil = phase == "wifi" || phase == "unveil";
-        ContentDownloader.isNorlenorUnveil = phase == "unveil";
-        ContentDownloader.isLanyard = phase == "lanyard";
-    }
-
-    // Starts AR from its loading scene and waits until Vuforia runs and the markers are mapped.
-    void Enter(string phase, bool closeGuide = true)
-    {
-        Phase(phase);
-        Host.Start("ARLoading");
-        Assert.True(Until(() => Find<TargetEventHandler>() != null));
-        Host.Step();
-        if (closeGuide) Run("tap ARManager.SetEnableGuide False");
-    }
-
     [Fact]
     public void ArButtonLoadsTheLivePhaseContentAndUnloadsTheLoadingScene()
     {
@@ -67,7 +47,8 @@ public class ARTests : PlayerTest
         Assert.True(Until(() => AlertDialog.Current != null));
         Run("dialog NO");
         Assert.True(Until(() => SceneManager.GetActiveScene().name == "rsvp"));
-        Run("wait 1", "swipe down", "type firstname Ada", "type surname Lovelace", "type passcode ENGINEROOM", "tap RegisterView.Regist");
+        Host.Step();
+        Register("Ada", "Lovelace", "ENGINEROOM");
         Assert.True(Until(() => Pref("qrimage") == "Y"));
 
         Restart();

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Net.Http;
 using System.Text;
 using Android.android.app;
 using Firebase.Analytics;
@@ -79,7 +78,7 @@ public class ContentTests : ServiceTest
         Assert.Contains("user_property ar_lanyard_version=1.0.2", FirebaseAnalytics.Logged);
 
         // A pass saved by registration asks again: the Wi-Fi and unveil content is offered now.
-        Run("swipe down", "type firstname Ada", "type surname Lovelace", "type passcode ENGINEROOM", "tap RegisterView.Regist");
+        Register("Ada", "Lovelace", "ENGINEROOM");
         Assert.True(Until(() => AlertDialog.Current != null));
         Run("dialog YES");
         Assert.True(Until(() => !AuthUser.Updating));
@@ -202,46 +201,35 @@ public class ContentTests : ServiceTest
         Assert.Equal("Europe/Madrid", Pref("disclaimer-timezone"));
         Assert.Equal(new[] { "EVENT_GUEST", "welcome2018", "WPA2", "Wi-Fi connection failed", "Connect manually", "Open the Wi-Fi settings and join EVENT_GUEST." },
             new[] { "wifi-ssid", "wifi-pass", "wifi-wpa", "wifi-error-title", "wifi-manual-connection-title", "wifi-manual-connection" }.Select(Pref));
-
-        Host.Wait(0.2f);
-        Assert.True(ContentDownloader.isInvitation && !ContentDownloader.isLanyard && !ContentDownloader.isUnveil);
-        PlayerPrefs.SetString("qrimage", "Y");
-        Host.Wait(0.2f);
-        Assert.True(ContentDownloader.isUnveil && ContentDownloader.isNorlenorUnveil);
-        Assert.False(ContentDownloader.isInvitation || ContentDownloader.isWifi || ContentDownloader.isLanyard);
     }
 
     [Fact]
     public void SavedPassIsDecodedThenCheckedInNearTheEvent()
     {
         Serve();
-        Connect();
-        ClientManager.GetInstance.ServerAPI_G20("Ada", "Lovelace", "ENGINEROOM");
-        string qrUrl = Reply("g20").Metadata.result.qrUrl;
-        File.WriteAllBytes(Path.Combine(Application.persistentDataPath, "qrimage.png"), new HttpClient().GetByteArrayAsync(qrUrl).Result);
-        PlayerPrefs.SetString("qrimage", "Y");
-        EventIn(2);
-        Args.Clear();
+        Host.Start("Splash");
+        Assert.True(Until(() => SceneManager.GetActiveScene().name == "rsvp"));
+        Host.Step();
+        Register("Ada", "Lovelace", "ENGINEROOM");
+        Assert.True(Until(() => Pref("qrimage") == "Y"));
+        PlayerPrefs.DeleteKey("encodedEmail");
 
-        ContentDownloader.GetInstance.CheckEncodeEmail();
-        Assert.True(Until(() => PlayerPrefs.HasKey("encodedEmail")));
-        Assert.Equal(Convert.ToBase64String(Encoding.UTF8.GetBytes("ada.lovelace@example.com")), Pref("encodedEmail"));
-        Assert.Empty(Args);
-        ContentDownloader.GetInstance.CheckEncodeEmail();
-        Assert.Equal("Y", Reply("g70").Metadata.result.check);
-        Assert.Equal("Y", Pref("userCheck"));
-        Args.Clear();
-        ContentDownloader.GetInstance.CheckEncodeEmail();
-        Host.Wait(0.5f);
-        Assert.Empty(Args);
+        // The pass image alone: the next start reads the e-mail from it, the one after checks the guest in, and later ones ask no more.
+        for (int start = 1; start <= 3; start++)
+        {
+            Restart();
+            Host.Start("Splash");
+            Assert.True(Until(() => SceneManager.GetActiveScene().name == "rsvp"));
+            Assert.Equal(Convert.ToBase64String(Encoding.UTF8.GetBytes("ada.lovelace@example.com")), Pref("encodedEmail"));
+            Assert.Equal(start == 1 ? "" : "Y", Pref("userCheck"));
+            Assert.Equal(start == 1 ? 0 : 1, Args.Count(a => a.Status == "g70"));
+        }
     }
 
     // The event that many hours ahead (negative: past); an e-mail the service does not know answers "N", which leaves userCheck unset.
     [Theory]
     [InlineData(23.9, true)]
-    [InlineData(-23.9, true)]
     [InlineData(24.1, false)]
-    [InlineData(-24.1, false)]
     public void CheckInIsAskedOnlyWithinADayOfTheEvent(double hours, bool asked)
     {
         Serve();

@@ -6,6 +6,7 @@ using System.Reflection;
 using System.Text.Json.Nodes;
 using Microsoft.AspNetCore.Builder;
 using UnityEngine;
+using Xunit;
 
 /// <summary>
 /// Each test gets a fresh engine on a new data folder, the project's statics as at load, and, when it
@@ -35,7 +36,7 @@ public abstract class PlayerTest : IDisposable
     }
 
     /// <summary>A new start of the app on the same data folder: the project's statics as at load, every scene registered.</summary>
-    protected void Restart()
+    protected virtual void Restart()
     {
         foreach (KeyValuePair<FieldInfo, object> f in initial) f.Key.SetValue(null, f.Value);
         Program.Setup(Data);
@@ -64,6 +65,34 @@ public abstract class PlayerTest : IDisposable
             File.Copy(f, to);
         }
         return copy;
+    }
+
+    // The phase flags as the timetable sets them.
+    protected static void Phase(string phase)
+    {
+        ContentDownloader.isInvitation = phase == "invitation";
+        ContentDownloader.isWifi = phase == "wifi";
+        ContentDownloader.isUnveil = phase == "wifi" || phase == "unveil";
+        ContentDownloader.isNorlenorUnveil = phase == "unveil";
+        ContentDownloader.isLanyard = phase == "lanyard";
+    }
+
+    // Starts AR from its loading scene and waits until Vuforia runs and the markers are mapped.
+    protected void Enter(string phase, bool closeGuide = true)
+    {
+        Phase(phase);
+        Host.Start("ARLoading");
+        Assert.True(Until(() => Find<TargetEventHandler>() != null));
+        Host.Step();
+        if (closeGuide) Run("tap ARManager.SetEnableGuide False");
+    }
+
+    // Fills and sends the registration form of the main view.
+    protected void Register(string first, string surname, string passcode)
+    {
+        Run("swipe down");
+        Assert.True(Until(() => Host.Live().First(g => g.name == "form" && g.activeInHierarchy).GetComponent<CanvasGroup>().alpha == 1));
+        Run("type firstname " + first, "type surname " + surname, "type passcode " + passcode, "tap RegisterView.Regist");
     }
 
     protected static string Pref(string key) { return PlayerPrefs.GetString(key); }

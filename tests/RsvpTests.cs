@@ -46,13 +46,6 @@ public class RsvpTests : PlayerTest
         PlayerPrefs.SetString("dday_timezone", "Europe/Madrid");
     }
 
-    void Register(string first, string surname, string passcode)
-    {
-        Run("swipe down");
-        Assert.True(Until(() => Alpha("form") == 1));
-        Run("type firstname " + first, "type surname " + surname, "type passcode " + passcode, "tap RegisterView.Regist");
-    }
-
     [Fact]
     public void SplashPlaysItsVideoThenOpensRsvp()
     {

@@ -15,8 +15,10 @@ public abstract class ServiceTest : PlayerTest
     protected readonly List<ServerAPIEventArgs> Args = new List<ServerAPIEventArgs>();
     protected string Replies { get { return string.Join(" ", Args.Select(e => e.Status + ":" + (e.Metadata?.meta.code ?? e.MetadataList?.meta.code ?? e.MetadataContent?.meta.code ?? e.MetadataCamera?.meta.code))); } }
 
-    protected ServiceTest()
+    // The replies are heard again after each restart.
+    protected override void Restart()
     {
+        base.Restart();
         ServerAPIEvent.ServerAPIEventHandler += (s, e) => Args.Add(e);
     }
 

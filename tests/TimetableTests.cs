@@ -6,35 +6,27 @@ public class TimetableTests : PlayerTest
 {
     static string At(int minutes) { return DateTime.UtcNow.AddMinutes(minutes).ToString("yyyy-MM-ddTHH:mm:ssK"); }
 
-    void Schedule(int wifi, int unveil, int lanyard, int end)
+    // A guest with a saved pass starts the app again while the service's event is that many minutes ahead (timetable: Wi-Fi 60 before, unveil at the start, lanyard 60 after).
+    [Theory]
+    [InlineData(90, "invitation")]
+    [InlineData(30, "wifi unveil")]
+    [InlineData(-10, "unveil norlenor")]
+    [InlineData(-70, "lanyard")]
+    public void PhaseFlagsFollowTheServedTimetable(int ddayInMinutes, string flags)
     {
-        PlayerPrefs.SetString("wifiTime", At(wifi));
-        PlayerPrefs.SetString("unveilTime", At(unveil));
-        PlayerPrefs.SetString("lanyardTime", At(lanyard));
-        PlayerPrefs.SetString("endTime", At(end));
-        Host.Wait(0.3f);
-    }
-
-    [Fact]
-    public void PhaseFlagsFollowTheStoredTimetable()
-    {
+        Event["dday"]["date"] = ddayInMinutes;
         PlayerPrefs.SetString("qrimage", "Y");
         PlayerPrefs.SetString("encodedEmail", "YWRh");
-        PlayerPrefs.SetString("dday_time", "2018-02-25 21:00:00");
-        PlayerPrefs.SetString("dday_timezone", "Europe/Madrid");
-        Schedule(30, 60, 90, 120);
-        ContentDownloader.GetInstance.Init();
+        Serve();
+        Host.Start("Splash");
+        Assert.True(Until(() => PlayerPrefs.HasKey("x-unpacked-token")));
+        Restart();
+        Host.Start("Splash");
+        Assert.True(Until(() => PlayerPrefs.HasKey("endTime")));
         Host.Wait(0.3f);
-        Assert.True(ContentDownloader.isInvitation);
-        Assert.False(ContentDownloader.isWifi || ContentDownloader.isUnveil || ContentDownloader.isLanyard);
-
-        Schedule(-60, -10, 30, 120);
-        Assert.True(ContentDownloader.isUnveil && ContentDownloader.isNorlenorUnveil);
-        Assert.False(ContentDownloader.isInvitation || ContentDownloader.isWifi || ContentDownloader.isLanyard);
-
-        Schedule(-90, -60, -10, 120);
-        Assert.True(ContentDownloader.isLanyard);
-        Assert.False(ContentDownloader.isUnveil || ContentDownloader.isAutoStartEnd);
+        string set = (ContentDownloader.isInvitation ? " invitation" : "") + (ContentDownloader.isWifi ? " wifi" : "") + (ContentDownloader.isUnveil ? " unveil" : "")
+            + (ContentDownloader.isNorlenorUnveil ? " norlenor" : "") + (ContentDownloader.isLanyard ? " lanyard" : "");
+        Assert.Equal(flags, set.Trim());
     }
 
     [Fact]

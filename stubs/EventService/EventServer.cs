@@ -59,7 +59,6 @@ namespace EventService
     {
         // Every token issued stays valid until its own lifetime ends, so a refresh does not break requests already sent.
         public Dictionary<string, DateTime> Tokens = new Dictionary<string, DateTime>();
-        public Dictionary<string, string> Fields = new Dictionary<string, string>();
     }
 
     class Service
@@ -72,7 +71,6 @@ namespace EventService
         readonly DateTimeOffset started = DateTimeOffset.UtcNow;
         readonly Dictionary<string, Device> devices = new Dictionary<string, Device>();
         readonly Dictionary<string, string> registered = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
-        readonly HashSet<string> checkedIn = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
 
         public Service(string dataFile, string contentDir)
         {
@@ -162,8 +160,6 @@ namespace EventService
             string uid = c.Request.Headers["x-unpacked-uid"];
             if (string.IsNullOrEmpty(uid)) throw new Fail(303, "Auth code has expired: no uid");
             if (!devices.TryGetValue(uid, out var d)) d = new Device();
-            foreach (var k in new[] { "os", "osVer", "model", "topicInfo", "pushToken" })
-                d.Fields[k] = form[k].ToString();
             devices[uid] = d;
             return Issue(d);
         }
@@ -254,7 +250,6 @@ namespace EventService
         {
             string email = Decode(f["email"].ToString());
             bool ok = email != null && registered.ContainsKey(email);
-            if (ok) checkedIn.Add(email);
             return new JsonObject { ["check"] = ok ? "Y" : "N" };
         }
 

@@ -204,8 +204,6 @@ namespace UnityEngine
     public class RectTransform : Transform
     {
         public Vector2 sizeDelta = new Vector2(100, 100);
-        public Vector2 anchorMin = new Vector2(0.5f, 0.5f);
-        public Vector2 anchorMax = new Vector2(0.5f, 0.5f);
         public Vector2 pivot = new Vector2(0.5f, 0.5f);
         public Vector2 anchoredPosition { get { return new Vector2(localPosition.x, localPosition.y); } set { localPosition = new Vector3(value.x, value.y, localPosition.z); } }
         public Rect rect { get { return new Rect(-pivot.x * sizeDelta.x, -pivot.y * sizeDelta.y, sizeDelta.x, sizeDelta.y); } }
@@ -215,8 +213,6 @@ namespace UnityEngine
             RectTransform r = t as RectTransform;
             if (r == null) return;
             sizeDelta = r.sizeDelta;
-            anchorMin = r.anchorMin;
-            anchorMax = r.anchorMax;
             pivot = r.pivot;
         }
     }

@@ -17,7 +17,6 @@ namespace UnityEngine
     public class Texture2D : Texture
     {
         Color32[] pixels;
-        public TextureFormat format;
 
         public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true)
         {
@@ -25,7 +24,6 @@ namespace UnityEngine
 
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain)
         {
-            format = textureFormat;
             Resize(width, height);
         }
 
@@ -135,7 +133,6 @@ namespace UnityEngine
     {
         public float fieldOfView = 60f;
         public RenderTexture targetTexture;
-        public int Renders;
         public static Camera main
         {
             get
@@ -145,8 +142,8 @@ namespace UnityEngine
                 return all.Length > 0 ? all[0] : null;
             }
         }
-        /// <summary>A renderer is not rebuilt: a render only counts.</summary>
-        public void Render() { Renders++; }
+        /// <summary>A renderer is not rebuilt: a render draws nothing.</summary>
+        public void Render() { }
     }
 }
 

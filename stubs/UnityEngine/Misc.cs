@@ -65,7 +65,6 @@ namespace UnityEngine
         public static int width = 1080;
         public static int height = 1920;
         public static ScreenOrientation orientation = ScreenOrientation.Portrait;
-        public static int sleepTimeout;
     }
 
     public static class SystemInfo
@@ -90,10 +89,8 @@ namespace UnityEngine
         public static string persistentDataPath { get { string p = Path.Combine(Host.DataFolder, "files"); Directory.CreateDirectory(p); return p; } }
         public static string dataPath { get { return Host.PackagePath ?? Path.Combine(Host.DataFolder, "base.apk"); } }
         public static string streamingAssetsPath { get { return "jar:file://" + dataPath + "!/assets"; } }
-        public static List<string> OpenedURLs = new List<string>();
         public static void OpenURL(string url)
         {
-            OpenedURLs.Add(url);
             Host.Print("[open url] " + url);
         }
         public static void Quit()

@@ -139,13 +139,12 @@ namespace UnityEngine
         public AnimationClip clip;
     }
 
-    // Layer 0 only. A state lasts StateLengths[name] seconds, else its clip's length, else 1 s.
+    // Layer 0 only. A state lasts its clip's length, else 1 s.
     public class Animator : MonoBehaviour
     {
         public RuntimeAnimatorController runtimeAnimatorController;
         public float speed = 1;
         public string DefaultState;
-        public Dictionary<string, float> StateLengths = new Dictionary<string, float>();
         string state;
         float time;
 
@@ -178,8 +177,6 @@ namespace UnityEngine
 
         float Length(string s)
         {
-            float l;
-            if (StateLengths.TryGetValue(s, out l)) return l;
             AnimationClip c = Clip(s);
             return c != null ? c.length : 1;
         }
@@ -193,7 +190,7 @@ namespace UnityEngine
 
         public void Play(int stateNameHash, int layer = -1, float normalizedTime = float.NegativeInfinity)
         {
-            IEnumerable<string> names = new[] { state, DefaultState }.Concat(StateLengths.Keys);
+            IEnumerable<string> names = new[] { state, DefaultState };
             if (runtimeAnimatorController != null) names = names.Concat(runtimeAnimatorController.animationClips.Select(c => c.name));
             string n = names.FirstOrDefault(s => s != null && StringToHash(s) == stateNameHash);
             if (n != null) Play(n, layer, normalizedTime);
@@ -247,10 +244,9 @@ namespace UnityEngine.UI
 
     public class Slider : Selectable
     {
-        public float minValue;
         public float maxValue = 1;
         float current;
-        public float value { get { return current; } set { current = Mathf.Clamp(value, minValue, maxValue); } }
+        public float value { get { return current; } set { current = Mathf.Clamp(value, 0, maxValue); } }
     }
 }
 
@@ -324,12 +320,10 @@ namespace UnityEngine.Video
     public class VideoPlayer : MonoBehaviour
     {
         public delegate void EventHandler(VideoPlayer source);
-        public delegate void ErrorEventHandler(VideoPlayer source, string message);
         public event EventHandler prepareCompleted;
         public event EventHandler started;
         public event EventHandler loopPointReached;
         public event EventHandler seekCompleted;
-        public event ErrorEventHandler errorReceived;
         public VideoSource source;
         public bool playOnAwake = true;
         public bool isLooping;
@@ -389,7 +383,6 @@ namespace UnityEngine.Video
                     isPlaying = false;
                     string message = source == VideoSource.Url ? "VideoPlayer cannot play url : " + videoUrl : "VideoPlayer has no clip";
                     Debug.LogError(message);
-                    if (errorReceived != null) errorReceived(this, message);
                     return;
                 }
                 isPrepared = true;

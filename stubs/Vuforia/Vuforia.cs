@@ -57,8 +57,8 @@ namespace Vuforia
 
     public static class VuforiaRuntimeUtilities
     {
-        public static void DisableSleepMode() { Screen.sleepTimeout = -1; }
-        public static void ResetSleepMode() { Screen.sleepTimeout = -2; }
+        public static void DisableSleepMode() { }
+        public static void ResetSleepMode() { }
     }
 
     // Every call is recorded in Calls and printed.
@@ -78,7 +78,6 @@ namespace Vuforia
         public static CameraDevice Instance = new CameraDevice();
         public List<string> Calls = new List<string>();
         public bool Torch;
-        public FocusMode Focus;
         Dictionary<string, string> fields = new Dictionary<string, string> { { "focus-mode", "continuous-picture" }, { "whitebalance", "auto" } };
 
         static CameraDevice()
@@ -94,7 +93,7 @@ namespace Vuforia
         }
 
         public bool SetFlashTorchMode(bool on) { Torch = on; return Record("SetFlashTorchMode(" + on + ")"); }
-        public bool SetFocusMode(FocusMode mode) { Focus = mode; return Record("SetFocusMode(" + mode + ")"); }
+        public bool SetFocusMode(FocusMode mode) { return Record("SetFocusMode(" + mode + ")"); }
         public bool Init(CameraDirection direction) { return Record("Init(" + direction + ")"); }
         public bool Deinit() { return Record("Deinit()"); }
         public bool Start() { return Record("Start()"); }
@@ -229,9 +228,7 @@ namespace Vuforia
 
     public class ObjectTarget
     {
-        public string Name;
-        public bool ExtendedTracking;
-        public bool StartExtendedTracking() { return ExtendedTracking = true; }
+        public bool StartExtendedTracking() { return true; }
     }
 
     public class ImageTarget : ObjectTarget
@@ -241,7 +238,7 @@ namespace Vuforia
     public class ImageTargetBehaviour : TrackableBehaviour
     {
         ImageTarget target;
-        public ImageTarget ImageTarget { get { return target ?? (target = new ImageTarget { Name = TrackableName }); } }
+        public ImageTarget ImageTarget { get { return target ?? (target = new ImageTarget()); } }
     }
 
     public class TurnOffBehaviour : MonoBehaviour
@@ -251,13 +248,12 @@ namespace Vuforia
     // The host's camera: the player's "see NAME" / "lose NAME".
     public static class Tracking
     {
-        // Sets the status of the live trackables of that name and calls their handlers; returns how many. Nothing is seen while Vuforia is stopped.
-        public static int SetStatus(string targetName, TrackableBehaviour.Status status)
+        // Sets the status of the live trackables of that name and calls their handlers. Nothing is seen while Vuforia is stopped.
+        public static void SetStatus(string targetName, TrackableBehaviour.Status status)
         {
-            if (!VuforiaARController.Instance.started) return 0;
+            if (!VuforiaARController.Instance.started) return;
             TrackableBehaviour[] found = Object.FindObjectsOfType<TrackableBehaviour>().Where(t => t.TrackableName == targetName && (t.dataSet == null || t.dataSet.active)).ToArray();
             foreach (TrackableBehaviour t in found) t.SetStatus(status);
-            return found.Length;
         }
     }
 }
