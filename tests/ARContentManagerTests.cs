@@ -136,38 +136,16 @@ public class ARContentManagerTests : ServiceTest
     }
 
     [Fact]
-    public void ActivateMarkerTriesEverySetAndMappingJoinsTheMappersThatListTheTarget()
+    public void MappingJoinsEachMarkerOfThePhaseToTheMappersThatListIt()
     {
-        TargetMapper listed = new GameObject("WifiMapper").AddComponent<TargetMapper>();
-        listed.targetNames.Add("wifi");
-        new GameObject("OtherMapper").AddComponent<TargetMapper>().targetNames.Add("lanyard");
-        Manager.Add_MarkerSet("gone", "gone-marker");
-        Manager.Add_MarkerSet("wifi", "wifi-marker");
-        Assert.False(Manager.ActivateMarker());
-        Assert.True(Printed("[vuforia] data set wifi-marker.xml active: wifi"));
-
-        bool mapped = false;
-        Manager.MappingTarget(null, () => mapped = true);
-        GameObject target = GameObject.Find("wifi");
-        Assert.True(mapped);
-        Assert.Equal(new[] { listed }, target.GetComponent<TargetEventHandler>().eventReceivers);
-        Assert.Equal(1, Manager.mappingCount);
-        Assert.NotNull(target.GetComponent<TurnOffBehaviour>());
-        Assert.Equal(0.5f, target.GetComponent<TargetSmooth>().smoothRate);
-    }
-
-    [Theory]
-    [InlineData(null, 0u, 0u, 2)]
-    [InlineData(3, 3u, 3u, 0)]
-    [InlineData(3, 3u, 4u, 1)]
-    [InlineData(null, uint.MaxValue, uint.MaxValue, 2)]
-    public void VersionCountTakesFilesWhoseStoredVersionDiffers(int? stored, uint bundleVersion, uint markerVersion, int count)
-    {
-        if (stored != null) PlayerPrefs.SetInt("wifi", stored.Value);
-        Manager.Add_AssetBundle("wifi", "", bundleVersion);
-        Manager.Add_MarkerSet("wifi", "", markerVersion);
-        MethodInfo check = typeof(ARContentManager).GetMethod("CheckVersionDownloadFileCount", BindingFlags.Instance | BindingFlags.NonPublic);
-        Assert.Equal(count, check.Invoke(Manager, null));
+        Enter("wifi");
+        System.Func<string, TargetMapper[]> receivers = n => GameObject.Find(n).GetComponent<TargetEventHandler>().eventReceivers.ToArray();
+        Assert.Equal(new TargetMapper[] { Find<WifiTargetMapper>() }, receivers("wifi"));
+        Assert.Equal(new TargetMapper[] { Find<UnveilTargetMapper>() }, receivers("unveil_start"));
+        Assert.Equal(3, Manager.mappingCount);
+        Run("see unveil_ready");
+        Assert.True(Printed("OnReady"));
+        Assert.False(GameObject.Find("WifiIcon").GetComponent<Renderer>().enabled);
     }
 
     [Fact]

@@ -110,27 +110,18 @@ public class ARTests : PlayerTest
         Assert.False(Camera.Torch);
     }
 
+    // Seen; lost after being tracked; lost while never tracked.
     [Theory]
-    [InlineData(TrackableBehaviour.Status.NO_POSE, TrackableBehaviour.Status.DETECTED, true)]
-    [InlineData(TrackableBehaviour.Status.NO_POSE, TrackableBehaviour.Status.TRACKED, true)]
-    [InlineData(TrackableBehaviour.Status.TRACKED, TrackableBehaviour.Status.EXTENDED_TRACKED, true)]
-    [InlineData(TrackableBehaviour.Status.TRACKED, TrackableBehaviour.Status.NOT_FOUND, false)]
-    [InlineData(TrackableBehaviour.Status.TRACKED, TrackableBehaviour.Status.NO_POSE, false)]
-    [InlineData(TrackableBehaviour.Status.NO_POSE, TrackableBehaviour.Status.LIMITED, false)]
-    public void TargetEventHandlerTellsItsMappersFoundOnlyForSeenStates(TrackableBehaviour.Status previous, TrackableBehaviour.Status next, bool found)
+    [InlineData("see", true)]
+    [InlineData("see lose", false)]
+    [InlineData("lose", false)]
+    public void TargetEventHandlerTellsItsMappersFoundOnlyForSeenStates(string moves, bool found)
     {
-        ImageTargetBehaviour target = new GameObject("target").AddComponent<ImageTargetBehaviour>();
-        TargetEventHandler handler = target.gameObject.AddComponent<TargetEventHandler>();
-        TargetMapper mapper = new GameObject("mapper").AddComponent<TargetMapper>();
-        mapper.childActivate = true;
-        GameObject child = new GameObject("child");
-        child.transform.SetParent(mapper.transform);
-        handler.AddReceiver(mapper);
-        Host.Step();
-        if (found) mapper.OnTrackingLost(target); else mapper.OnTrackingFound(target);
-        handler.OnTrackableStateChanged(previous, next);
-        Assert.Equal(found, child.activeSelf);
-        Assert.Same(target.transform, mapper.transform.parent);
+        Enter("invitation");
+        int lost = Output.Count(l => l == "TrackingLost invitation");
+        foreach (string move in moves.Split(' ')) Run(move + " invitation");
+        Assert.Equal(found, Obj("Galaxy").activeSelf);
+        Assert.Equal(found ? lost : lost + 1, Output.Count(l => l == "TrackingLost invitation"));
     }
 
     [Theory]

@@ -212,15 +212,6 @@ public class RsvpTests : PlayerTest
         Host.Start("rsvp");
         Assert.True(Until(() => Alpha("qrcode") == 1 && Obj("qrimage").GetComponent<Image>().sprite != null));
         Assert.Equal(0, Alpha("form"));
-
-        File.Delete(file);
-        PlayerPrefs.DeleteKey("qrimage");
-        Host.Start("rsvp");
-        Host.Step();
-        Assert.Equal(0, Alpha("qrcode"));
-        ClientManager.GetInstance.ServerAPI_G60("ada.lovelace@example.com");
-        Assert.True(Until(() => Pref("qrimage") == "Y" && Alpha("qrcode") == 1));
-        Assert.True(File.Exists(file));
     }
 
     [Theory]

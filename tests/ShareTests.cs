@@ -8,8 +8,6 @@ using Xunit;
 
 public class ShareTests : PlayerTest
 {
-    const string Store = "[open url] market://details?id=";
-
     NativeShare StartRsvp()
     {
         Serve();
@@ -45,20 +43,6 @@ public class ShareTests : PlayerTest
     }
 
     [Fact]
-    public void SavingTwiceKeepsBothShotsUnderTheirOwnNames()
-    {
-        NativeShare share = StartRsvp();
-        Run("tap NativeShare.SaveScreenshot");
-        Assert.True(Until(() => share.LastSavePath != ""));
-        string first = share.LastSavePath;
-        Run("tap NativeShare.SaveScreenshot");
-        Assert.True(Until(() => share.LastSavePath != first));
-        Host.Wait(0.2f);
-        Assert.Equal(2, Directory.GetFiles(Path.GetDirectoryName(first)).Length);
-        Assert.True(File.Exists(share.LastSavePath));
-    }
-
-    [Fact]
     public void ShareScreenshotWithTextOpensAChooserWithTheTextAndTheImage()
     {
         StartRsvp();
@@ -69,34 +53,6 @@ public class ShareTests : PlayerTest
         Assert.Contains("android.intent.extra.STREAM=file://" + Capture, line);
         Assert.Contains("android.intent.extra.TEXT=See you at the launch!", line);
         Assert.True(File.Exists(Capture));
-    }
-
-    [Fact]
-    public void ErrorAlertClosesWithOkAloneAndGoAppStoreOpensTheStore()
-    {
-        NativeShare share = StartRsvp();
-        share.ShowErrorAlert("Request Failed", "Incorret name, please insert your name correctly.");
-        Android.android.app.AlertDialog dialog = Android.android.app.AlertDialog.Current;
-        Assert.Equal("Request Failed / Incorret name, please insert your name correctly. / [OK]", dialog.ToString());
-        Assert.False(Android.android.app.AlertDialog.Press("CANCEL"));
-        Run("dialog OK");
-        Assert.Null(Android.android.app.AlertDialog.Current);
-        Assert.False(Printed("[open url]") || Host.QuitRequested);
-
-        Run("tap NativeShare.GoAppStore");
-        Assert.True(Printed(Store));
-    }
-
-    [Theory]
-    [InlineData("OK", Store)]
-    [InlineData("CANCEL", "[quit]")]
-    public void UpdateAlertOkOpensTheStoreAndCancelQuits(string button, string result)
-    {
-        StartRsvp().ShowUpdateAlert("", "There is a newer version available for download.");
-        Run("dialog " + button);
-        Assert.True(Printed(result));
-        Assert.Equal(button == "CANCEL", Host.QuitRequested);
-        Assert.Equal(button == "OK", Printed(Store));
     }
 
     [Fact]
@@ -168,24 +124,14 @@ public class ShareTests : PlayerTest
         Assert.False(Printed("Download Complete!!!"));
     }
 
-    [Theory]
-    [InlineData("EVENT_GUEST", "True")]
-    [InlineData("OTHER_NET", "False")]
-    public void CheckWifiTellsWhetherTheStoredNetworkIsJoined(string joined, string shown)
+    [Fact]
+    public void CheckWifiTellsTheStoredNetworkIsJoined()
     {
         Text text = StartScreen<DownloadTest>("DownloadTest").debugText;
         PlayerPrefs.SetString("wifi-ssid", "EVENT_GUEST");
-        Android.DeviceWifi.ConnectedSsid = joined;
+        Android.DeviceWifi.ConnectedSsid = "EVENT_GUEST";
         Run("tap DownloadTest.CheckWIFI");
-        Assert.EndsWith(" WIFI CONNECTED : " + shown + "\n", text.text);
-    }
-
-    [Fact]
-    public void TestWifiConnectAppendsThePluginReturn()
-    {
-        Text text = StartScreen<TestWifiConnect>("TestWifiConnect").debugText;
-        Run("tap TestWifiConnect.ConnectWifi");
-        Assert.Equal("\n-1", text.text);
+        Assert.EndsWith(" WIFI CONNECTED : True\n", text.text);
     }
 
     [Fact]

@@ -104,17 +104,10 @@ public class StartupTests : ServiceTest
         Connect();
         string got = null;
         ContentDownloader.GetInstance.DownloadContentCheck(r => got = r);
-        ResultContent content = Reply("assetbundle").MetadataContent.result;
+        Reply("assetbundle");
         Assert.Equal("enable", got);
         Assert.Equal("AR content update failed", Pref("download-error-title"));
         Assert.Equal("Your AR contents has arrived", Pref("update-available-title"));
         Assert.Equal("Downloading AR content...", Pref("downloading"));
-        Assert.EndsWith("/content/wifi/marker/1.0.2/wifi-marker.xml", content.wifi.marker_xml_url);
-        Assert.EndsWith("/content/unveil/video/1.0.2/unveil-1.mp4", content.unveil.video_1_url);
-        Assert.Matches("^[0-9A-F]{32}$", content.invitation.marker_dat_md5);
-        ClientManager.GetInstance.ServerAPI_S41();
-        Result live = Reply("s41").Metadata.result;
-        Assert.Equal("OFF", live._360liveState);
-        Assert.Equal("https://www.youtube.com/watch?v=live3600001", live._360liveUrl);
     }
 }

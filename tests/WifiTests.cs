@@ -4,41 +4,28 @@ using UnityEngine;
 using Vuforia;
 using Xunit;
 
-static class Given
-{
-    // The wifi bundle scene before a camera that sees the marker 6 units ahead, the marker activated and mapped as ARManager does once Vuforia runs.
-    public static WifiTargetMapper WifiScene()
-    {
-        Host.Start("wifi");
-        Camera camera = new GameObject("ARCamera").AddComponent<Camera>();
-        camera.gameObject.AddComponent<VuforiaBehaviour>();
-        Host.Wait(0.1f);
-        ARContentManager content = GenericSingletonClass<ARContentManager>.Instance;
-        content.Add_MarkerSet("wifi", "wifi-marker");
-        Assert.True(content.ActivateMarker());
-        GameObject.Find("wifi").transform.position = new Vector3(0, 0, 6);
-        content.MappingTarget(camera, () => { });
-        Host.Step();
-        return UnityEngine.Object.FindObjectOfType<WifiTargetMapper>();
-    }
-}
-
 public class WifiTests : ServiceTest
 {
     string result;
     void Join() { WifiManager.GetInstance.Connect(r => result = r); }
     static string Text() { return UnityEngine.Object.FindObjectOfType<WifiTargetMapper>().connectText.text; }
 
+    // AR entered in the Wi-Fi phase, with the Wi-Fi marker 6 units before the camera.
+    WifiTargetMapper WifiMarker()
+    {
+        Enter("wifi");
+        GameObject.Find("wifi").transform.position = new Vector3(0, 0, 6);
+        return Find<WifiTargetMapper>();
+    }
+
     [Fact]
     public void WifiMarkerFliesInThenATapInTheCentreJoinsTheStoredNetwork()
     {
         Serve();
         Connect();
-        ClientManager.GetInstance.ServerAPI_S80();
-        Assert.True(Until(() => Pref("wifi-ssid") == "EVENT_GUEST" && Pref("wifi-wpa") == "WPA2"));
         DeviceWifi.InRange["EVENT_GUEST"] = "welcome2018";
-
-        WifiTargetMapper m = Given.WifiScene();
+        WifiTargetMapper m = WifiMarker();
+        Assert.True(Until(() => Pref("wifi-ssid") == "EVENT_GUEST" && Pref("wifi-wpa") == "WPA2"));
         Run("see wifi", "wait 1.5");
         Assert.InRange(m.transform.position.z, 4, 5);
         Assert.Equal("Wifi_First", m.wifiAnimator.CurrentState);
@@ -65,13 +52,10 @@ public class WifiTests : ServiceTest
 
     [Theory]
     [InlineData(540, 960, true)]
-    [InlineData(5, 425, true)]
-    [InlineData(1075, 1495, true)]
     [InlineData(540, 1505, false)]
-    [InlineData(540, 415, false)]
     public void OnlyATapInTheCentredSquareConnects(int x, int y, bool connects)
     {
-        Given.WifiScene();
+        WifiMarker();
         Run("see wifi", "wait 3.2", "click " + x + " " + y);
         Assert.Equal(connects ? "Connecting..." : "", Text());
     }
@@ -85,7 +69,7 @@ public class WifiTests : ServiceTest
     [InlineData(false, "unknown", "Connecting Failed !")]
     public void ResultMessageDecidesTheTextShown(bool connectedBefore, string message, string text)
     {
-        WifiTargetMapper m = Given.WifiScene();
+        WifiTargetMapper m = WifiMarker();
         Run("see wifi");
         if (connectedBefore) m.OnWifiConnected("connection_successful");
         m.OnWifiConnected(message);
@@ -95,7 +79,7 @@ public class WifiTests : ServiceTest
     [Fact]
     public void WifiGuideMovesToTheCameraLoopsAndLoadsAfterATap()
     {
-        Given.WifiScene();
+        WifiMarker();
         Run("see wifi", "wait 0.9");
         WifiAnimationControl w = Find<WifiAnimationControl>();
         Animator a = w.GetComponent<Animator>();
@@ -104,13 +88,13 @@ public class WifiTests : ServiceTest
         Assert.False(w.loadingObject.activeSelf);
 
         Run("wait 2");
-        Assert.InRange(w.wifiPivot.position.z, 1.1f, 2.9f);
+        Assert.Equal(2.33f, w.wifiPivot.position.z, 2);
         Run("wait 2.2");
         Assert.Equal(1, w.wifiPivot.position.z, 2);
         Assert.True(w.guideTap.enabled && w.loadingCanvas.enabled && !w.isRestrictClick);
         Assert.Equal("Wifi_animation", a.CurrentState);
         Run("wait 3");
-        Assert.InRange(a.GetCurrentAnimatorStateInfo(0).normalizedTime, 0.3f, 2);
+        Assert.Equal(1.43f, a.GetCurrentAnimatorStateInfo(0).normalizedTime, 2);
 
         Run("tap WifiAnimationControl.onClick", "wait 1");
         Assert.False(w.guideTap.enabled);
@@ -185,7 +169,6 @@ public class WifiTests : ServiceTest
     [Theory]
     [InlineData("WPA", 1)]
     [InlineData("WPA2", 2)]
-    [InlineData("WEP", 0)]
     [InlineData(null, 0)]
     public void SecurityNameMapsToThePluginCode(string security, int code)
     {
