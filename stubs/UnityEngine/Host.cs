@@ -178,7 +178,7 @@ namespace UnityEngine
         internal static Component AddComponent(GameObject go, Type type)
         {
             foreach (RequireComponent req in type.GetCustomAttributes(typeof(RequireComponent), true))
-                foreach (Type t in new[] { req.m_Type0, req.m_Type1 }) if (t != null && go.GetComponent(t) == null) AddComponent(go, t);
+                if (go.GetComponent(req.m_Type0) == null) AddComponent(go, req.m_Type0);
             if (type == typeof(RectTransform) || type == typeof(Transform))
             {
                 if (go.transform.GetType() == type) return go.transform;
@@ -579,7 +579,6 @@ namespace UnityEngine
             building = null;
             if (!makeActive) activeScene = before;
             foreach (GameObject go in made) if (go.transform.parent == null && !go.isAsset) WakeTree(go);
-            SceneManager.RaiseLoaded(new Scene { handle = handle }, makeActive ? LoadSceneMode.Single : LoadSceneMode.Additive);
         }
 
         internal static void Unload(int handle)
@@ -614,9 +613,7 @@ namespace UnityEngine.SceneManagement
 
     public static class SceneManager
     {
-        public static event UnityEngine.Events.UnityAction<Scene, LoadSceneMode> sceneLoaded;
         public static event UnityEngine.Events.UnityAction<Scene> sceneUnloaded;
-        internal static void RaiseLoaded(Scene s, LoadSceneMode m) { if (sceneLoaded != null) sceneLoaded(s, m); }
         internal static void RaiseUnloaded(Scene s) { if (sceneUnloaded != null) sceneUnloaded(s); }
 
         public static void LoadScene(string sceneName) { Host.RequestLoad(sceneName, null, false); }
