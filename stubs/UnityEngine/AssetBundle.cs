@@ -33,8 +33,7 @@ namespace UnityEngine
         // As on Android, a path under Application.streamingAssetsPath reads the shipped file.
         public static AssetBundle LoadFromFile(string path)
         {
-            string jar = Application.streamingAssetsPath + "/";
-            if (path.StartsWith(jar, StringComparison.Ordinal)) path = Path.Combine(Host.StreamingAssetsFolder, path.Substring(jar.Length));
+            path = Host.LocalPath(path);
             if (!File.Exists(path))
             {
                 Debug.LogError("Unable to open archive file: " + path);

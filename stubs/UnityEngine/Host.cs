@@ -22,6 +22,14 @@ namespace UnityEngine
         public static void Print(string line) { Output(line); }
         public static void RegisterPrefab(string name, GameObject prefab) { Prefabs[name] = prefab; }
 
+        /// <summary>The file a path or url names: under Application.streamingAssetsPath the shipped StreamingAssets file, a file:// url its path.</summary>
+        internal static string LocalPath(string url)
+        {
+            string jar = Application.streamingAssetsPath + "/";
+            if (url.StartsWith(jar, StringComparison.Ordinal)) return Path.Combine(StreamingAssetsFolder, url.Substring(jar.Length));
+            return url.StartsWith("file://", StringComparison.Ordinal) ? url.Substring(7) : url;
+        }
+
         static List<GameObject> objects = new List<GameObject>();
         static List<MonoBehaviour> pendingStart = new List<MonoBehaviour>();
         static List<Coroutine> routines = new List<Coroutine>();

@@ -118,9 +118,7 @@ namespace UnityEngine.Networking
             }
             else
             {
-                string jar = "jar:file://" + Application.dataPath + "!/assets/", path = url;
-                if (path.StartsWith(jar, StringComparison.Ordinal)) path = Path.Combine(Host.StreamingAssetsFolder, path.Substring(jar.Length));
-                else if (path.StartsWith("file://", StringComparison.Ordinal)) path = path.Substring(7);
+                string path = Host.LocalPath(url);
                 try
                 {
                     Deliver(File.ReadAllBytes(path));

@@ -376,8 +376,7 @@ namespace UnityEngine.Video
             if (preparing)
             {
                 preparing = false;
-                string path = videoUrl != null && videoUrl.StartsWith("file://") ? videoUrl.Substring(7) : videoUrl, jar = Application.streamingAssetsPath + "/";
-                if (path != null && path.StartsWith(jar, StringComparison.Ordinal)) path = Path.Combine(Host.StreamingAssetsFolder, path.Substring(jar.Length));
+                string path = videoUrl == null ? null : Host.LocalPath(videoUrl);
                 if (source == VideoSource.VideoClip ? videoClip == null : string.IsNullOrEmpty(path) || !File.Exists(path))
                 {
                     isPlaying = false;

@@ -180,9 +180,7 @@ namespace Vuforia
 
         static string Resolve(string path)
         {
-            string jar = Application.streamingAssetsPath + "/";
-            if (path.StartsWith(jar, StringComparison.Ordinal)) return System.IO.Path.Combine(Host.StreamingAssetsFolder, path.Substring(jar.Length));
-            return path.EndsWith(".xml") ? path : System.IO.Path.Combine(Host.StreamingAssetsFolder, "QCAR", path + ".xml");
+            return path.EndsWith(".xml") ? Host.LocalPath(path) : System.IO.Path.Combine(Host.StreamingAssetsFolder, "QCAR", path + ".xml");
         }
 
         public static bool Exists(string path) { return File.Exists(Resolve(path)); }
