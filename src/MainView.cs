@@ -119,9 +119,9 @@ public class MainView : MonoBehaviour, IBeginDragHandler, IEndDragHandler, IDrag
 
                 if (Application.platform == RuntimePlatform.Android)
                 {
-                    // Versions are compared as floats, so both strings must parse as numbers.
-                    float version = System.Single.Parse(Application.version);
-                    float serverversion = System.Single.Parse(e.Metadata.result.android);
+                    // Versions are compared part by part as numbers, so 1.10 is newer than 1.9.
+                    System.Version version = new System.Version(Application.version);
+                    System.Version serverversion = new System.Version(e.Metadata.result.android);
 
                     if(serverversion > version)
                     {
@@ -131,8 +131,8 @@ public class MainView : MonoBehaviour, IBeginDragHandler, IEndDragHandler, IDrag
                 }
                 else if (Application.platform == RuntimePlatform.IPhonePlayer)
                 {
-                    float version = System.Single.Parse(Application.version);
-                    float serverversion = System.Single.Parse(e.Metadata.result.iOS);
+                    System.Version version = new System.Version(Application.version);
+                    System.Version serverversion = new System.Version(e.Metadata.result.iOS);
 
                     if(serverversion > version)
                     {

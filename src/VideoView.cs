@@ -132,6 +132,7 @@ public class VideoView : ContentView {
         if (id < 0) {
             id = 0;
         }
+        if (id >= videourls.Count) return;
         Application.OpenURL(videourls[id]);
     }
 

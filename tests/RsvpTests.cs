@@ -126,12 +126,19 @@ public class RsvpTests : PlayerTest
         Assert.True(Host.QuitRequested);
     }
 
-    [Fact]
-    public void TheSameVersionAsksNothing()
+    [Theory]
+    [InlineData("1.0", "1.0", false)]
+    [InlineData("1.10", "1.9", false)]
+    [InlineData("1.9", "1.10", true)]
+    [InlineData("1.0.9", "1.0.10", true)]
+    public void OnlyANewerVersionAsks(string app, string server, bool asks)
     {
+        Application.version = app;
+        Event["app"]["android"] = server;
         Open();
         Host.Wait(2);
-        Assert.Equal("", Dialog);
+        Application.version = "1.0";
+        Assert.Equal(asks, Dialog.Contains("newer version"));
         Assert.False(Printed("[exception]"));
     }
 
@@ -273,6 +280,17 @@ public class RsvpTests : PlayerTest
         Assert.Equal(0, active.localPosition.x);
         Assert.Equal(new[] { 0f, 1f, 0f }, Cells().Select(c => Mathf.Round(c.GetComponent<ContentCircleContainer>().textgroup.alpha)));
         Assert.Equal(2, Cells()[0].GetComponent<ContentCircleContainer>().thumb.sprite.texture.width);
+    }
+
+    [Fact]
+    public void PlayOpensNothingBeforeAListArrives()
+    {
+        Event["videos"] = new JsonArray();
+        Open();
+        Run("swipe up");
+        Assert.True(Until(() => Shown(Find<VideoView>())));
+        Run("tap VideoView.PlayVideo");
+        Assert.False(Printed("[open url]"));
     }
 
     [Fact]
