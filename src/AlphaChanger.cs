@@ -25,6 +25,7 @@ public class AlphaChanger : MonoBehaviour
 			}
 		}
 		curalpha = alpha;
+		this.alpha = alpha;
 	}
 	
 	private void Update() {

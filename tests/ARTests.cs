@@ -176,6 +176,9 @@ public class ARTests : PlayerTest
         Assert.Equal(ContentDownloader.InvitationVideo0Path, mapper.videoPlayer.url);
         Assert.True(Printed("[video] playing " + ContentDownloader.InvitationVideo0Path));
         Assert.Equal(Vector3.one * 1.2f, Obj("Phone").transform.localScale);
+        Obj("Logo").GetComponent<AlphaChanger>().SetAlpha(0.3f);
+        Host.Step();
+        Assert.Equal(0.3f, Obj("Logo").GetComponent<Renderer>().material.color.a);
         Run("lose invitation");
         Assert.False(Obj("Galaxy").activeSelf || Obj("Phone").GetComponent<Renderer>().enabled);
         Assert.Null(cam.GetComponent<PostProcessingBehaviour>().profile);
