@@ -13,6 +13,8 @@ public class ContentCell: MonoBehaviour
   public Image thumb;
   public Text title;
   public Text datetime;
+  Coroutine thumbRoutine;
+  Sprite thumbSprite;
   void Start()
   {
   }
@@ -37,7 +39,8 @@ public class ContentCell: MonoBehaviour
     datetime.text = datestr;
     youtubeLink = youtubelinkurl;
     thumburl = thumbimageurl;
-    StartCoroutine(GetThumbTexture());
+    if (thumbRoutine != null) StopCoroutine(thumbRoutine);
+    thumbRoutine = StartCoroutine(GetThumbTexture());
   }
 
   IEnumerator GetThumbTexture() 
@@ -59,7 +62,8 @@ public class ContentCell: MonoBehaviour
         tex1d.LoadImage(results);
         Rect rec1d = new Rect(0, 0, tex1d.width, tex1d.height);
         Sprite spriteToUse1d = Sprite.Create(tex1d, rec1d, new Vector2(0.5f, 0.5f));
-        thumb.sprite = spriteToUse1d;
+        if (thumbSprite != null) { Destroy(thumbSprite.texture); Destroy(thumbSprite); }
+        thumb.sprite = thumbSprite = spriteToUse1d;
       }
     }
   }

@@ -17,6 +17,9 @@ public class ContentCircleContainer : MonoBehaviour {
 
     private float textalpha = 1;
     private float imagealpha = 1;
+    private Coroutine thumbRoutine;
+    private Sprite thumbSprite;
+    private bool dateMoved;
 
     // Use this for initialization
     void Start () {
@@ -56,7 +59,8 @@ public class ContentCircleContainer : MonoBehaviour {
         datetime.text = datestr;
         youtubeLink = youtubelinkurl;
         thumburl = thumbimageurl;
-        StartCoroutine(GetThumbTexture());
+        if (thumbRoutine != null) StopCoroutine(thumbRoutine);
+        thumbRoutine = StartCoroutine(GetThumbTexture());
         StartCoroutine(SetTimeTextPosition());
         // Scales the design-space size to the actual screen width, e.g. pos 300 on a 1080-pixel
         // screen with a 1920 canvas gives about 169.
@@ -72,10 +76,11 @@ public class ContentCircleContainer : MonoBehaviour {
         int width = CalculateLengthOfMessage(title.text);
         // Waits one frame so the layout has been built before the date label is moved.
         yield return new WaitForEndOfFrame();
-        // Titles over 30 characters are assumed to wrap, so the date is moved down 56 units;
-        // running this twice moves it twice.
-        if (title.text.Length > 30)
+        // Titles over 30 characters are assumed to wrap, so the date is moved down 56 units, once
+        // for a reused cell.
+        if (title.text.Length > 30 && !dateMoved)
         {
+            dateMoved = true;
             var posY = datetime.GetComponent<RectTransform>().localPosition.y - 56;
             datetime.GetComponent<RectTransform>().localPosition = new Vector3(0, posY, 0);
         }
@@ -118,7 +123,8 @@ public class ContentCircleContainer : MonoBehaviour {
                 thumbTexture.LoadImage(results);
                 var rect = new Rect(0, 0, thumbTexture.width, thumbTexture.height);
                 var sp = Sprite.Create(thumbTexture, rect, new Vector2(.5f, .5f));
-                thumb.sprite = sp;
+                if (thumbSprite != null) { Destroy(thumbSprite.texture); Destroy(thumbSprite); }
+                thumb.sprite = thumbSprite = sp;
             }
         }
     }
