@@ -37,6 +37,7 @@ public class ContentUpdatePopup: MonoBehaviour
     if(e.Status == "startupdate") {
       if(PlayerPrefs.HasKey("downloading")) { downloadText.text = PlayerPrefs.GetString("downloading"); }
       debugText.text = "Downloading...";
+      CancelInvoke("EndUpdate");
       // The bar's x scale runs from 0 to 1 and follows Progress directly.
       bar.GetComponent<RectTransform>().localScale = new Vector3(0, 1, 1);
       this.gameObject.SetActive(true);
@@ -51,7 +52,8 @@ public class ContentUpdatePopup: MonoBehaviour
       bar.GetComponent<RectTransform>().localScale = new Vector3(e.Progress, 1, 1);
       int progressnum = (int)(e.Progress * 100);
       debugText.text = progressnum.ToString()+"%";
-      // Hides after 1 s so the final percentage stays visible. This happens after failures too.
+      // Hides after 1 s so the final percentage stays visible. This happens after failures too;
+      // a new update within that second cancels it.
       Invoke("EndUpdate", 1.0f);
     }
   }

@@ -39,6 +39,8 @@ public class VideoPlayerControl : MonoBehaviour
 		}
 		videoPlayer.prepareCompleted -= VideoPlayer_prepareCompleted;
 		videoPlayer.loopPointReached -= VideoPlayer_loopPointReached;
+		videoPlayer.seekCompleted -= VideoPlayer_seekCompleted;
+		videoPlayer.started -= VideoPlayer_started;
 	}
 	void VideoPlayer_loopPointReached(VideoPlayer source)
   {

@@ -124,6 +124,7 @@ namespace UnityEngine
         public void StopCoroutine(Coroutine routine) { Host.StopCoroutines(this, c => c == routine); }
         public void StopAllCoroutines() { Host.StopCoroutines(this, c => true); }
         public void Invoke(string methodName, float time) { Host.AddInvoke(this, methodName, time, -1); }
+        public void CancelInvoke(string methodName) { Host.CancelInvoke(this, methodName); }
     }
 
     public class Transform : Component, IEnumerable

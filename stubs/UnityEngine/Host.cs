@@ -539,6 +539,8 @@ namespace UnityEngine
             invokes.Add(new Invocation { target = mb, method = method, at = Time.time + time, repeat = repeat });
         }
 
+        internal static void CancelInvoke(MonoBehaviour mb, string method) { invokes.RemoveAll(i => i.target == mb && i.method == method); }
+
         // ---- scenes ----
         internal static string SceneName(int handle)
         {
