@@ -293,10 +293,11 @@ public class ARContentManager : GenericSingletonClass<ARContentManager>
     /// <summary>
     /// Loads bundles from their local filepath. It stops at the first one that fails, so later
     /// bundles stay unloaded. Progress is loaded / count, so with 4 bundles it reads 0.25 after the
-    /// first one.
+    /// first one. Like DownLoading, it holds bIsDownloading while it runs.
     /// </summary>
     public IEnumerator FileLoading(System.Action<string> oncomplete, System.Action<string> onfailed, System.Action<string, float> onprogess)
     {
+        bIsDownloading = true;
         onprogess("start loading", 0);
 
         var maxProgress = (float)assetBundles.Count;
@@ -313,8 +314,9 @@ public class ARContentManager : GenericSingletonClass<ARContentManager>
 
             if(request.assetBundle == null)
             {
+                bIsDownloading = false;
                 onfailed("failed load " + content.filename);
-                break;
+                yield break;
             }
 
             totalProgress++;
@@ -322,6 +324,9 @@ public class ARContentManager : GenericSingletonClass<ARContentManager>
 
             content.assetBundle = request.assetBundle;
         }
+
+        bIsDownloading = false;
+        oncomplete("load finished !");
     }
 
     public bool StartDownload(System.Action<string> oncomplete, System.Action<string> onfailed, System.Action<string, float> onprogess)
@@ -596,6 +601,9 @@ public class ARContentManager : GenericSingletonClass<ARContentManager>
             foreach(string name in assetNames)
             {
                 GameObject go = (content.assetBundle.LoadAsset(name)) as GameObject;
+                // A texture or material in the bundle is no GameObject and is not instantiated.
+                if (go == null)
+                    continue;
 
                 VideoPlayer videoPlayer = go.GetComponent<VideoPlayer>();
                 if (videoPlayer)

@@ -121,7 +121,9 @@ public class ARContentManagerTests : ServiceTest
     [Fact]
     public void BundleAssetsAreInstantiatedOnce()
     {
-        Serve();
+        // Beside its layout prefab the bundle holds a texture, which is no object to instantiate.
+        File.AppendAllText(Path.Combine(ContentCopy(), "invitation", "android", "invitation"), "Assets/Textures/Cover.png\n");
+        Serve(Path.Combine(Data, "content"));
         Connect();
         Host.Start("ARContentLoader");
         Text status = GameObject.Find("DownloadStatus").GetComponent<Text>();
@@ -133,6 +135,18 @@ public class ARContentManagerTests : ServiceTest
         Transform parent = Find<ARContentLoader>().transform;
         Assert.Equal(new[] { "InvitationLayout" }, parent.Cast<Transform>().Select(t => t.name));
         Assert.Same(parent.GetChild(0).gameObject, Manager.GetActivateObject("invitation").Single());
+    }
+
+    [Fact]
+    public void LocalBundlesLoadThenReportCompletion()
+    {
+        Manager.Add_AssetBundle("wifi", Application.streamingAssetsPath + "/wifi/android/wifi");
+        string end = null;
+        Assert.True(Manager.StartLoadFile(m => end = "done", e => end = e, (n, p) => { }));
+        Assert.True(Until(() => end != null, 5));
+        Assert.Equal("done", end);
+        Assert.NotNull(Manager.GetBundleList().Single().assetBundle);
+        Assert.False(Manager.IsDownLoading);
     }
 
     [Fact]
