@@ -54,12 +54,16 @@ public class AuthUser : MonoBehaviour {
     }
 
     // The id is stored as a SHA-256 hex digest, not as the raw value. The callback runs later, so
-    // "x-unpacked-uid" may still be missing when other code first reads it.
+    // "x-unpacked-uid" may still be missing when other code first reads it. A failed, empty or
+    // zeroed id is the same on many devices, so a random id stands for this install instead.
     if (!PlayerPrefs.HasKey("x-unpacked-uid")) 
     {
       Application.RequestAdvertisingIdentifierAsync(
       (string advertisingId, bool trackingEnabled, string error) =>
       {
+        if(!string.IsNullOrEmpty(error) || string.IsNullOrEmpty(advertisingId) || advertisingId.Trim('0', '-').Length == 0) {
+          advertisingId = Guid.NewGuid().ToString();
+        }
         string encryted_id = SHA256Hash(advertisingId);
         PlayerPrefs.SetString("x-unpacked-uid", encryted_id);
       });

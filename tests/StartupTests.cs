@@ -41,15 +41,20 @@ public abstract class ServiceTest : PlayerTest
 
 public class StartupTests : ServiceTest
 {
-    [Fact]
-    public void SplashStartStoresDeviceFieldsUidAndServerToken()
+    // zeroed: the advertising id of a device with ad tracking limited, shared by many devices, so no uid of this one.
+    [Theory]
+    [InlineData(null)]
+    [InlineData("00000000-0000-0000-0000-000000000000")]
+    public void SplashStartStoresDeviceFieldsUidAndServerToken(string zeroed)
     {
         Serve();
+        if (zeroed != null) File.WriteAllText(Path.Combine(Data, "advertising-id"), zeroed);
         PlayerPrefs.SetString("model", "Kept Phone");
         Host.Start("Splash");
         Assert.True(Until(() => PlayerPrefs.HasKey("x-unpacked-token")));
         string adId = File.ReadAllText(Path.Combine(Data, "advertising-id"));
-        Assert.Equal(Convert.ToHexString(SHA256.HashData(Encoding.ASCII.GetBytes(adId))).ToLowerInvariant(), Pref("x-unpacked-uid"));
+        Assert.Matches("^[0-9a-f]{64}$", Pref("x-unpacked-uid"));
+        Assert.Equal(zeroed == null, Convert.ToHexString(SHA256.HashData(Encoding.ASCII.GetBytes(adId))).ToLowerInvariant() == Pref("x-unpacked-uid"));
         Assert.Equal("Android", Pref("os"));
         Assert.Equal("Kept Phone", Pref("model"));
         Assert.Equal(SystemInfo.operatingSystem.Split().Last(), Pref("osVer"));
