@@ -76,9 +76,9 @@ public class ContentDownloader : MonoBehaviour
     {
         var ntc = GetNetworkTime();
         var utc = DateTime.UtcNow;
-        // This is the device clock minus the network clock. It stays zero until this method runs,
-        // and the timetable adds it to UtcNow.
-        ntcTimeSpan = utc - ntc;
+        // This is the network clock minus the device clock. It stays zero until this method runs,
+        // and the timetable adds it to UtcNow to read network time.
+        ntcTimeSpan = ntc - utc;
     }
 
     public static string InvitationPath = string.Empty;
@@ -1101,12 +1101,12 @@ public class ContentDownloader : MonoBehaviour
             IPAddress[] addresses = Dns.GetHostEntry("pool.ntp.org").AddressList;
             IPEndPoint ipEndPoint = new IPEndPoint(addresses[0], 123);
 
-            Socket socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
+            using Socket socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
             socket.Connect(ipEndPoint);
+            socket.ReceiveTimeout = 3000;
 
             socket.Send(ntpData);
-            // No receive timeout is set, so this call blocks the calling thread until a reply
-            // arrives or the socket errors.
+            // With no reply in 3 s this throws, and the catch below returns the device clock.
             socket.Receive(ntpData);
             socket.Close();
 
