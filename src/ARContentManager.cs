@@ -399,6 +399,7 @@ public class ARContentManager : GenericSingletonClass<ARContentManager>
                 {
                     bIsDownloading = false;
                     onfailed(www.error);
+                    www.Dispose();
                     yield break;
                 }
 
@@ -406,6 +407,7 @@ public class ARContentManager : GenericSingletonClass<ARContentManager>
                 onprogess(content.filename, totalProgress / maxProgress);
 
                 content.assetBundle = DownloadHandlerAssetBundle.GetContent(www);
+                www.Dispose();
 
                 // The version is recorded only after the file succeeds. PlayerPrefs.Save runs only
                 // at the end, so a failed run leaves these values unsaved.
@@ -667,9 +669,9 @@ public class ARContentManager : GenericSingletonClass<ARContentManager>
                     }
                 }
 
-                // Applies to every mapper with a positive smoothRate, whether or not it lists this
-                // target. The last such mapper in the array sets the rate.
-                if (mapper.smoothRate > 0)
+                // Applies to every mapper with a positive smoothRate that lists this target. The
+                // last such mapper in the array sets the rate.
+                if (mapper.smoothRate > 0 && mapper.targetNames.Contains(tb.TrackableName))
                 {
                     var smoother = tb.GetComponent<TargetSmooth>();
                     if (smoother == null)

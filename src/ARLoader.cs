@@ -102,6 +102,7 @@ public class ARLoader : MonoBehaviour
             yield return www;
 
             AssetBundle bundle = www.assetBundle;
+            www.Dispose();
 
             if(bundle!=null)
             {
