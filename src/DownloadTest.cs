@@ -26,6 +26,10 @@ public class DownloadTest : MonoBehaviour {
         ServerAPIEvent.ServerAPIEventHandler += OnServerAPIEventHandler;
     }
 
+    private void OnDestroy() {
+        ServerAPIEvent.ServerAPIEventHandler -= OnServerAPIEventHandler;
+    }
+
     public void CheckWIFI()
     {
         string ret = WifiManager.GetInstance.CheckConnect().ToString();
