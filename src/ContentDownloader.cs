@@ -123,9 +123,9 @@ public class ContentDownloader : MonoBehaviour
     public string GetBundlePath(string bundlename, string type = "", int videoindex = 0)
     {
         string id = bundlename;
-        // Index 0 adds no suffix, so ("invitation", "video", 0) looks up "invitation.mp4" and
-        // index 1 looks up "invitation-1.mp4".
-        string ovvideo = (videoindex == 0) ? string.Empty : "-" + videoindex;
+        // Index 0 adds no suffix for invitation only, so ("invitation", "video", 0) looks up
+        // "invitation.mp4", index 1 "invitation-1.mp4", and ("unveil", "video", 0) "unveil-0.mp4".
+        string ovvideo = (videoindex == 0 && bundlename == "invitation") ? string.Empty : "-" + videoindex;
         switch (type)
         {
             case "dat": id += "-marker.dat"; break;
@@ -140,7 +140,7 @@ public class ContentDownloader : MonoBehaviour
     public string GetBundleVersion(string bundlename, string type = "", int videoindex = 0)
     {
         string id = bundlename;
-        string ovvideo = (videoindex == 0) ? string.Empty : "-" + videoindex;
+        string ovvideo = (videoindex == 0 && bundlename == "invitation") ? string.Empty : "-" + videoindex;
         switch (type)
         {
             case "dat": id += "-marker.dat"; break;
@@ -707,12 +707,11 @@ public class ContentDownloader : MonoBehaviour
                     var span_unveil = now - unveilTime;
                     var span_lanyard = now - lanyardTime;
 
-                    // Only Hours and Minutes are counted and Days are dropped, so a span of 1 day
-                    // 2 h 5 min gives 125. Minutes truncate toward zero, so a span of -30 s gives
-                    // 0 and already counts as started.
-                    int minspan_wifi = span_wifi.Hours * 60 + span_wifi.Minutes;
-                    int minspan_unveil = span_unveil.Hours * 60 + span_unveil.Minutes;
-                    int minspan_lanyard = span_lanyard.Hours * 60 + span_lanyard.Minutes;
+                    // Whole minutes rounded down, so a span of 1 day 2 h 5 min gives 1565 and a
+                    // span of -30 s gives -1, not yet started.
+                    int minspan_wifi = (int)Math.Floor(span_wifi.TotalMinutes);
+                    int minspan_unveil = (int)Math.Floor(span_unveil.TotalMinutes);
+                    int minspan_lanyard = (int)Math.Floor(span_lanyard.TotalMinutes);
 
                     // These checks are separate ifs, not else-ifs, and run in order, so when
                     // windows overlap the later phase wins. Lanyard, checked last, overrides all
@@ -755,7 +754,7 @@ public class ContentDownloader : MonoBehaviour
                     }
 
                     var span_end = now - endTime;
-                    int minspan_end = span_end.Hours * 60 + span_end.Minutes;
+                    int minspan_end = (int)Math.Floor(span_end.TotalMinutes);
 
                     // isAutoStartEnd is only ever set to true in this class and is never cleared
                     // here.
@@ -796,7 +795,7 @@ public class ContentDownloader : MonoBehaviour
             lanyardTime = Convert.ToDateTime(PlayerPrefs.GetString("lanyardNoCheckTime")).ToUniversalTime();
             var now = DateTime.UtcNow + ntcTimeSpan;
             var span_lanyard = now - lanyardTime;
-            int minspan_lanyard = span_lanyard.Hours * 60 + span_lanyard.Minutes;
+            int minspan_lanyard = (int)Math.Floor(span_lanyard.TotalMinutes);
 
             if (minspan_lanyard >= 0)
             {
@@ -846,6 +845,7 @@ public class ContentDownloader : MonoBehaviour
             while (!unpackerWWW.isDone) { yield return null; }
             if (!string.IsNullOrEmpty(unpackerWWW.error))
             {
+                unpackerWWW.Dispose();
                 yield break;
             }
             if (!Directory.Exists(Path.GetDirectoryName(Application.persistentDataPath + "/" + sapath)))
@@ -853,6 +853,7 @@ public class ContentDownloader : MonoBehaviour
                 Directory.CreateDirectory(Path.GetDirectoryName(Application.persistentDataPath + "/" + sapath));
             }
             File.WriteAllBytes(Application.persistentDataPath + "/" + sapath, unpackerWWW.bytes);
+            unpackerWWW.Dispose();
         }
         yield return 0;
     }
@@ -914,6 +915,7 @@ public class ContentDownloader : MonoBehaviour
             UnityWebRequest req = UnityWebRequest.Head(url);
             yield return req.Send();
             string size = req.GetResponseHeader("Content-Length");
+            req.Dispose();
 
             www.downloadHandler = new DownloadHandlerBuffer();
             yield return www.SendWebRequest();
