@@ -293,10 +293,11 @@ public class ARContentManager : GenericSingletonClass<ARContentManager>
     /// <summary>
     /// Loads bundles from their local filepath. It stops at the first one that fails, so later
     /// bundles stay unloaded. Progress is loaded / count, so with 4 bundles it reads 0.25 after the
-    /// first one.
+    /// first one. Like DownLoading, it holds bIsDownloading while it runs.
     /// </summary>
     public IEnumerator FileLoading(System.Action<string> oncomplete, System.Action<string> onfailed, System.Action<string, float> onprogess)
     {
+        bIsDownloading = true;
         onprogess("start loading", 0);
 
         var maxProgress = (float)assetBundles.Count;
@@ -313,8 +314,9 @@ public class ARContentManager : GenericSingletonClass<ARContentManager>
 
             if(request.assetBundle == null)
             {
+                bIsDownloading = false;
                 onfailed("failed load " + content.filename);
-                break;
+                yield break;
             }
 
             totalProgress++;
@@ -322,6 +324,9 @@ public class ARContentManager : GenericSingletonClass<ARContentManager>
 
             content.assetBundle = request.assetBundle;
         }
+
+        bIsDownloading = false;
+        oncomplete("load finished !");
     }
 
     public bool StartDownload(System.Action<string> oncomplete, System.Action<string> onfailed, System.Action<string, float> onprogess)
@@ -394,6 +399,7 @@ public class ARContentManager : GenericSingletonClass<ARContentManager>
                 {
                     bIsDownloading = false;
                     onfailed(www.error);
+                    www.Dispose();
                     yield break;
                 }
 
@@ -401,6 +407,7 @@ public class ARContentManager : GenericSingletonClass<ARContentManager>
                 onprogess(content.filename, totalProgress / maxProgress);
 
                 content.assetBundle = DownloadHandlerAssetBundle.GetContent(www);
+                www.Dispose();
 
                 // The version is recorded only after the file succeeds. PlayerPrefs.Save runs only
                 // at the end, so a failed run leaves these values unsaved.
@@ -596,6 +603,9 @@ public class ARContentManager : GenericSingletonClass<ARContentManager>
             foreach(string name in assetNames)
             {
                 GameObject go = (content.assetBundle.LoadAsset(name)) as GameObject;
+                // A texture or material in the bundle is no GameObject and is not instantiated.
+                if (go == null)
+                    continue;
 
                 VideoPlayer videoPlayer = go.GetComponent<VideoPlayer>();
                 if (videoPlayer)
@@ -659,9 +669,9 @@ public class ARContentManager : GenericSingletonClass<ARContentManager>
                     }
                 }
 
-                // Applies to every mapper with a positive smoothRate, whether or not it lists this
-                // target. The last such mapper in the array sets the rate.
-                if (mapper.smoothRate > 0)
+                // Applies to every mapper with a positive smoothRate that lists this target. The
+                // last such mapper in the array sets the rate.
+                if (mapper.smoothRate > 0 && mapper.targetNames.Contains(tb.TrackableName))
                 {
                     var smoother = tb.GetComponent<TargetSmooth>();
                     if (smoother == null)
