@@ -120,9 +120,9 @@ public class UnveilTargetMapper : TargetMapper
 
 		}
 
-		// Once ready, the show starts by itself after readytimeout seconds (7 by default) unless
-		// the start marker is seen first.
-		if (Ready && !ShowStarted)
+		// Once ready and the ready hold is over, the show starts by itself after readytimeout
+		// seconds (7 by default) unless the start marker is seen first.
+		if (Ready && !ShowStarted && !readyTracked)
         {
 			readytime += Time.deltaTime;
 
@@ -196,7 +196,7 @@ public class UnveilTargetMapper : TargetMapper
 		}
 		
 		// Ready must come before start, so its events and camera effects are in place.
-		OnReady();
+		if (!Ready) OnReady();
 		OnStart();
 	}
 	
@@ -221,13 +221,18 @@ public class UnveilTargetMapper : TargetMapper
 
                 unveilVideoPlayer.renderMode = VideoRenderMode.APIOnly;
 
+                bool failed = false;
+                unveilVideoPlayer.errorReceived += (source, message) => failed = true;
                 unveilVideoPlayer.Prepare();
 				
-                while (!unveilVideoPlayer.isPrepared)
+                while (!unveilVideoPlayer.isPrepared && !failed)
                 {
 
                     yield return 0;
                 }
+
+                // A video that cannot be prepared ends the show as its end would.
+                if (failed) { OnEndVideoPlay(unveilVideoPlayer); yield break; }
 
                 unveilVideoPlayer.targetMaterialRenderer = skyRender;
                 unveilVideoPlayer.targetMaterialProperty = "_MainTex";

@@ -228,6 +228,17 @@ public class ARTests : PlayerTest
         Assert.Contains(Logged, l => l.EndsWith("item_name=ar-unveil"));
         Assert.True(Until(() => SceneManager.GetActiveScene().name == "rsvp", 3));
         Assert.False(ARManager.unveilShow);
+        Assert.Equal(1, Output.Count(l => l == "OnReady"));
+    }
+
+    [Fact]
+    public void UnveilShowWhoseVideoIsMissingStillEndsAndLeaves()
+    {
+        Enter("unveil");
+        ContentDownloader.UnveilVideo0Path = Path.Combine(Data, "unveil-0.mp4");
+        Run("see unveil_start");
+        Assert.True(Until(() => SceneManager.GetActiveScene().name == "rsvp", 5));
+        Assert.False(ARManager.unveilShow);
     }
 
     [Theory]

@@ -320,6 +320,8 @@ namespace UnityEngine.Video
     public class VideoPlayer : MonoBehaviour
     {
         public delegate void EventHandler(VideoPlayer source);
+        public delegate void ErrorEventHandler(VideoPlayer source, string message);
+        public event ErrorEventHandler errorReceived;
         public event EventHandler prepareCompleted;
         public event EventHandler started;
         public event EventHandler loopPointReached;
@@ -382,6 +384,7 @@ namespace UnityEngine.Video
                     isPlaying = false;
                     string message = source == VideoSource.Url ? "VideoPlayer cannot play url : " + videoUrl : "VideoPlayer has no clip";
                     Debug.LogError(message);
+                    if (errorReceived != null) errorReceived(this, message);
                     return;
                 }
                 isPrepared = true;
