@@ -146,7 +146,8 @@ public class WifiManager : MonoBehaviour
         }
         public void onClick(AndroidJavaObject obj, int value)
         {
-            WifiManager.GetInstance.ConnectWifi();
+            // Runs on the Android UI thread; the answer reaches the Unity main thread as a message.
+            new AndroidJavaClass("com.unity3d.player.UnityPlayer").CallStatic("UnitySendMessage", "WifiManager", "FromIOSMessage", "wifi_fail_yes");
         }
     }
 
@@ -160,8 +161,8 @@ public class WifiManager : MonoBehaviour
         }
         public void onClick(AndroidJavaObject obj, int value)
         {
-            // This runs on the Android UI thread, not the Unity main thread.
-            WifiManager.GetInstance.sussessCallbackFunc("connection_failed");
+            // Runs on the Android UI thread; the answer reaches the Unity main thread as a message.
+            new AndroidJavaClass("com.unity3d.player.UnityPlayer").CallStatic("UnitySendMessage", "WifiManager", "FromIOSMessage", "wifi_fail_no");
         }
     }
 

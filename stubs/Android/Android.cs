@@ -9,6 +9,16 @@ namespace Android.com.unity3d.player
     public static class UnityPlayer
     {
         public static android.app.Activity currentActivity = new android.app.Activity();
+
+        // Delivers the message on the next frame to the active GameObject of that name, as Unity does on its main thread.
+        public static void UnitySendMessage(string gameObjectName, string methodName, string message)
+        {
+            Host.Later(() =>
+            {
+                GameObject go = GameObject.Find(gameObjectName);
+                if (go != null) go.SendMessage(methodName, message, SendMessageOptions.DontRequireReceiver);
+            });
+        }
     }
 }
 
