@@ -41,6 +41,8 @@ public class CaptureSaver : MonoBehaviour
         captureCamera.Render();
 
         RenderTexture.active = rt;
+        if (_screenshot.width != Screen.width || _screenshot.height != Screen.height)
+            _screenshot.Resize(Screen.width, Screen.height);
         _screenshot.ReadPixels(new Rect(0, 0, Screen.width, Screen.height), 0, 0);
 
         RenderTexture.active = null;
@@ -64,7 +66,7 @@ public class CaptureSaver : MonoBehaviour
             string path = unityObj.Call<string>("getGalleryPath");
             StartCoroutine(SaveExisting(texture.EncodeToPNG(), path, "Lormevel", true));
         }
-        catch (Exception e) {}
+        catch (Exception e) { UnityEngine.Debug.LogError(e); }
 #endif    
     }
 
@@ -72,7 +74,7 @@ public class CaptureSaver : MonoBehaviour
     {
         yield return 0;
 
-        string filename = DateTime.Now.ToString("MM.dd.yyyy-hh:mm:ss tt");
+        string filename = DateTime.Now.ToString("yyyyMMddHHmmssffff");
         if (!Directory.Exists(galleryPath + "/Camera/" + folder))
         {
             Directory.CreateDirectory(galleryPath + "/Camera/" + folder);

@@ -61,11 +61,17 @@ public class ShareTests : PlayerTest
         StartScreen<CaptureSaver>("ARScene");
         Run("tap CaptureSaver.SaveCapture");
         Assert.True(Until(() => Printed("[broadcast]")));
-        string saved = Directory.GetFiles(Path.Combine(Data, "Gallery", "Camera", "Lormevel")).Single();
+        string album = Path.Combine(Data, "Gallery", "Camera", "Lormevel"), saved = Directory.GetFiles(album).Single();
         Assert.True(Printed("act=android.intent.action.MEDIA_SCANNER_SCAN_FILE dat=file://" + saved + " }"));
         Texture2D png = new Texture2D(2, 2);
         Assert.True(png.LoadImage(File.ReadAllBytes(saved)));
         Assert.Equal(Screen.width, png.width);
+
+        // A second capture in the same second gets its own file, named without characters that storage rejects.
+        Run("tap CaptureSaver.SaveCapture");
+        Assert.True(Until(() => Output.Count(l => l.StartsWith("[broadcast]")) == 2));
+        Assert.Equal(2, Directory.GetFiles(album).Length);
+        Assert.All(Directory.GetFiles(album), f => Assert.Matches(@"[/\\]\d{18}\.png$", f));
     }
 
     [Fact]
