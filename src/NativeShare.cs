@@ -13,6 +13,7 @@ public class NativeShare : MonoBehaviour
     public Image shotimage;
     public string ScreenshotName = "screenshot.png";
     public string LastSavePath = string.Empty;
+    private Sprite lastShot;
 
     private static AndroidJavaClass m_ajc = null;
     private static AndroidJavaClass AJC
@@ -61,6 +62,9 @@ public class NativeShare : MonoBehaviour
         var rect = new Rect(0, 0, tex.width, tex.height);
         // cache the last screenshot into a sprite we could use later for something like sharing the message or save the screenshot
         var sp = Sprite.Create(tex, rect, new Vector2(.5f, .5f));
+        // The previous shot's sprite and texture are released before the new one replaces them.
+        if (lastShot) { Destroy(lastShot.texture); Destroy(lastShot); }
+        lastShot = sp;
         shotimage.sprite = sp;
         SaveImage();
     }
@@ -76,12 +80,14 @@ public class NativeShare : MonoBehaviour
 
     IEnumerator delayedShare(string screenShotPath, string text)
     {
-        // Only waits for the file to exist, with no extra delay, so the share can start before the
-        // PNG is complete.
+        // Waits for the file to exist, then half a second more, as delayedSave does, so the PNG is
+        // complete before it is shared.
         while (!File.Exists(screenShotPath))
         {
             yield return new WaitForSeconds(.05f);
         }
+
+        yield return new WaitForSeconds(.5f);
 
         Share(text, screenShotPath, string.Empty, string.Empty);
     }
@@ -273,8 +279,9 @@ public class NativeShare : MonoBehaviour
         AndroidJavaClass uriClass =
                        new AndroidJavaClass("android.net.Uri");
 
+        // A content URI from the gallery plugin: a file URI to private storage cannot be shared.
         AndroidJavaObject uriObject = uriClass.CallStatic<AndroidJavaObject>(
-                              "parse", "file://" + imagePath);
+                              "parse", GetFileUri("file://" + imagePath));
 
         intentObject.Call<AndroidJavaObject>("putExtra", intentClass.GetStatic<string>("EXTRA_STREAM"), uriObject);
         intentObject.Call<AndroidJavaObject>("setType", "image/png");

@@ -50,7 +50,7 @@ public class ShareTests : PlayerTest
         Assert.True(Until(() => Printed("[start activity]")));
         string line = Output.First(l => l.StartsWith("[start activity]"));
         Assert.StartsWith("[start activity] Intent { act=android.intent.action.CHOOSER extras={android.intent.extra.INTENT=Intent { act=android.intent.action.SEND typ=image/png", line);
-        Assert.Contains("android.intent.extra.STREAM=file://" + Capture, line);
+        Assert.Contains("android.intent.extra.STREAM=content://media/external/images/media/screenshot.png", line);
         Assert.Contains("android.intent.extra.TEXT=See you at the launch!", line);
         Assert.True(File.Exists(Capture));
     }
