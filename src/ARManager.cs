@@ -36,6 +36,7 @@ public class ARManager : MonoBehaviour
 
     private DeviceOrientation captureOrient = DeviceOrientation.Portrait;
     TrackableBehaviour[] allTarget;
+    Texture2D thumbImage;
 
     private static ARManager instance;
     public static ARManager Instance { get { return instance; } }
@@ -185,6 +186,11 @@ public class ARManager : MonoBehaviour
 
     void Update()
     {
+        if (Input.GetKeyDown(KeyCode.Escape))
+        {
+            OnExitAR();
+        }
+
         // Marker datasets can only be activated after Vuforia reports it has started. The
         // activatedmarker flag makes this run exactly once.
         if (startVuforia == true && activatedmarker == false)
@@ -243,11 +249,6 @@ public class ARManager : MonoBehaviour
                 EnableARTarget(true);
             }
         }
-
-        if (Input.GetKeyDown(KeyCode.Escape))
-        {
-            OnExitAR();
-        }
     }
 
     public void EnableARTarget(bool active)
@@ -280,6 +281,7 @@ public class ARManager : MonoBehaviour
         CameraDevice.Instance.SetFlashTorchMode(false);
         GenericSingletonClass<UnveilARManager>.Instance.StopCameraFlashing();
         GenericSingletonClass<ARContentManager>.Instance.ReleaseContents(false);
+        VuforiaARController.Instance.UnregisterVuforiaStartedCallback(OnVuforiaStarted);
 
 		VuforiaRuntimeUtilities.ResetSleepMode ();
     }
@@ -412,10 +414,14 @@ public class ARManager : MonoBehaviour
 
             foreach(Image thumbNail in thumbNails)
             {
+                // The sprites of the previous load are released, and its texture after the loop.
+                if (thumbNail.sprite && thumbNail.sprite.texture == thumbImage) Destroy(thumbNail.sprite);
                 thumbNail.sprite = Sprite.Create(image2, new Rect(0, 0, image2.width, image2.height), new Vector2(0.5f, 0.5f));
                 thumbNail.color = Color.white;
                 thumbNail.transform.parent.gameObject.SetActive(true);
             }
+            if (thumbImage) Destroy(thumbImage);
+            thumbImage = image2;
         }
     }
 

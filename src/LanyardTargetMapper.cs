@@ -23,7 +23,7 @@ public class LanyardTargetMapper : TargetMapper
 
     }
 
-    void OnDestroy()
+    void OnDisable()
     {
         onFoundTracked.RemoveListener(OnLanyardFound);
         onLostTracked.RemoveListener(OnLanyardLost);

@@ -47,6 +47,11 @@ namespace Vuforia
             if (started) callback();
         }
 
+        public void UnregisterVuforiaStartedCallback(Action callback)
+        {
+            callbacks.Remove(callback);
+        }
+
         internal void Start()
         {
             started = true;
