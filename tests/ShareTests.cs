@@ -50,7 +50,7 @@ public class ShareTests : PlayerTest
         Assert.True(Until(() => Printed("[start activity]")));
         string line = Output.First(l => l.StartsWith("[start activity]"));
         Assert.StartsWith("[start activity] Intent { act=android.intent.action.CHOOSER extras={android.intent.extra.INTENT=Intent { act=android.intent.action.SEND typ=image/png", line);
-        Assert.Contains("android.intent.extra.STREAM=file://" + Capture, line);
+        Assert.Contains("android.intent.extra.STREAM=content://media/external/images/media/screenshot.png", line);
         Assert.Contains("android.intent.extra.TEXT=See you at the launch!", line);
         Assert.True(File.Exists(Capture));
     }
@@ -61,11 +61,17 @@ public class ShareTests : PlayerTest
         StartScreen<CaptureSaver>("ARScene");
         Run("tap CaptureSaver.SaveCapture");
         Assert.True(Until(() => Printed("[broadcast]")));
-        string saved = Directory.GetFiles(Path.Combine(Data, "Gallery", "Camera", "Lormevel")).Single();
+        string album = Path.Combine(Data, "Gallery", "Camera", "Lormevel"), saved = Directory.GetFiles(album).Single();
         Assert.True(Printed("act=android.intent.action.MEDIA_SCANNER_SCAN_FILE dat=file://" + saved + " }"));
         Texture2D png = new Texture2D(2, 2);
         Assert.True(png.LoadImage(File.ReadAllBytes(saved)));
         Assert.Equal(Screen.width, png.width);
+
+        // A second capture in the same second gets its own file, named without characters that storage rejects.
+        Run("tap CaptureSaver.SaveCapture");
+        Assert.True(Until(() => Output.Count(l => l.StartsWith("[broadcast]")) == 2));
+        Assert.Equal(2, Directory.GetFiles(album).Length);
+        Assert.All(Directory.GetFiles(album), f => Assert.Matches(@"[/\\]\d{18}\.png$", f));
     }
 
     [Fact]
