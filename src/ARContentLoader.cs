@@ -54,10 +54,10 @@ public class ARContentLoader : MonoBehaviour
         objectActivated = false;
         mappingMarker = false;
 
-        GenericSingletonClass<ARContentManager>.Instance.StartDownload(OnDownloadComplete, OnDownloadError, OnDownloadProgess);
+        GenericSingletonClass<ARContentManager>.Instance.StartDownload(OnDownloadComplete, OnDownloadError, OnDownloadProgress);
     }
 
-    void OnDownloadProgess(string msg, float progress)
+    void OnDownloadProgress(string msg, float progress)
     {
         downloadStatus.text = msg;
         ProgressBar.value = progress;

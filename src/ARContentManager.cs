@@ -164,7 +164,7 @@ public class ARContentManager : GenericSingletonClass<ARContentManager>
     {
         return this.assetBundles;
     }
-    public List<FileContent> GetMakerList()
+    public List<FileContent> GetMarkerList()
     {
         return this.markerFiles;
     }
@@ -280,12 +280,12 @@ public class ARContentManager : GenericSingletonClass<ARContentManager>
         return iCount;
     }
 
-    public bool StartLoadFile(System.Action<string> oncomplete, System.Action<string> onfailed, System.Action<string, float> onprogess)
+    public bool StartLoadFile(System.Action<string> oncomplete, System.Action<string> onfailed, System.Action<string, float> onprogress)
     {
         if (bIsDownloading)
             return false;
 
-        StartCoroutine(FileLoading(oncomplete, onfailed, onprogess));
+        StartCoroutine(FileLoading(oncomplete, onfailed, onprogress));
 
         return true;
     }
@@ -295,10 +295,10 @@ public class ARContentManager : GenericSingletonClass<ARContentManager>
     /// bundles stay unloaded. Progress is loaded / count, so with 4 bundles it reads 0.25 after the
     /// first one. Like DownLoading, it holds bIsDownloading while it runs.
     /// </summary>
-    public IEnumerator FileLoading(System.Action<string> oncomplete, System.Action<string> onfailed, System.Action<string, float> onprogess)
+    public IEnumerator FileLoading(System.Action<string> oncomplete, System.Action<string> onfailed, System.Action<string, float> onprogress)
     {
         bIsDownloading = true;
-        onprogess("start loading", 0);
+        onprogress("start loading", 0);
 
         var maxProgress = (float)assetBundles.Count;
         var totalProgress = 0f;
@@ -308,7 +308,7 @@ public class ARContentManager : GenericSingletonClass<ARContentManager>
 
             while(!request.isDone)
             {
-                onprogess(content.filename, totalProgress / maxProgress);
+                onprogress(content.filename, totalProgress / maxProgress);
                 yield return request;
             }
 
@@ -320,7 +320,7 @@ public class ARContentManager : GenericSingletonClass<ARContentManager>
             }
 
             totalProgress++;
-            onprogess(content.filename, totalProgress / maxProgress);
+            onprogress(content.filename, totalProgress / maxProgress);
 
             content.assetBundle = request.assetBundle;
         }
@@ -329,12 +329,12 @@ public class ARContentManager : GenericSingletonClass<ARContentManager>
         oncomplete("load finished !");
     }
 
-    public bool StartDownload(System.Action<string> oncomplete, System.Action<string> onfailed, System.Action<string, float> onprogess)
+    public bool StartDownload(System.Action<string> oncomplete, System.Action<string> onfailed, System.Action<string, float> onprogress)
     {
         if (bIsDownloading)
             return false;
 
-        StartCoroutine(DownLoading(oncomplete, onfailed, onprogess));
+        StartCoroutine(DownLoading(oncomplete, onfailed, onprogress));
 
         return true;
     }
@@ -343,7 +343,7 @@ public class ARContentManager : GenericSingletonClass<ARContentManager>
     /// Runs as a coroutine; StartCoroutine executes this body up to the first yield at once, so
     /// bIsDownloading is already true when StartDownload returns and a second call is refused.
     /// </summary>
-    public IEnumerator DownLoading(System.Action<string> oncomplete, System.Action<string> onfailed, System.Action<string, float> onprogess)
+    public IEnumerator DownLoading(System.Action<string> oncomplete, System.Action<string> onfailed, System.Action<string, float> onprogress)
     {        
         var newContentCount = CheckVersionDownloadFileCount();
         var totalContentCount = GetTotalFileCount();
@@ -371,7 +371,7 @@ public class ARContentManager : GenericSingletonClass<ARContentManager>
             // progress is (1 + 0.5) / 6 = 0.25.
             maxProgress = totalContentCount;
 
-            onprogess("start download", 0.0f);
+            onprogress("start download", 0.0f);
 
             foreach (var content in assetBundles)
             {
@@ -388,7 +388,7 @@ public class ARContentManager : GenericSingletonClass<ARContentManager>
                 {
                     var progressPercentage = (totalProgress + www.downloadProgress) / maxProgress;
 
-                    onprogess(content.filename, progressPercentage);
+                    onprogress(content.filename, progressPercentage);
 
                     yield return www;
                 }
@@ -404,7 +404,7 @@ public class ARContentManager : GenericSingletonClass<ARContentManager>
                 }
 
                 totalProgress++;
-                onprogess(content.filename, totalProgress / maxProgress);
+                onprogress(content.filename, totalProgress / maxProgress);
 
                 content.assetBundle = DownloadHandlerAssetBundle.GetContent(www);
                 www.Dispose();
@@ -432,7 +432,7 @@ public class ARContentManager : GenericSingletonClass<ARContentManager>
                 if (GetSavedVersion(content.filename) == content.ver && System.IO.File.Exists(downFilePath))
                 {
                     totalProgress++;
-                    onprogess(content.filename, totalProgress / maxProgress);
+                    onprogress(content.filename, totalProgress / maxProgress);
                     continue;
                 }
 
@@ -445,7 +445,7 @@ public class ARContentManager : GenericSingletonClass<ARContentManager>
                     while (!www.isDone)
                     {
                         var progressPercentage = (totalProgress + www.downloadProgress) / maxProgress;
-                        onprogess(content.filename, progressPercentage);
+                        onprogress(content.filename, progressPercentage);
 
                         yield return www;
                     }
@@ -458,7 +458,7 @@ public class ARContentManager : GenericSingletonClass<ARContentManager>
                     }
 
                     totalProgress++;
-                    onprogess(content.filename, totalProgress / maxProgress);
+                    onprogress(content.filename, totalProgress / maxProgress);
 
                     // The whole response is held in memory and then written over any file with the
                     // same name.
@@ -483,7 +483,7 @@ public class ARContentManager : GenericSingletonClass<ARContentManager>
                 if (GetSavedVersion(content.filename) == content.ver && System.IO.File.Exists(downFilePath))
                 {
                     totalProgress++;
-                    onprogess(content.filename, totalProgress / maxProgress);
+                    onprogress(content.filename, totalProgress / maxProgress);
                     continue;
                 }
 
@@ -495,7 +495,7 @@ public class ARContentManager : GenericSingletonClass<ARContentManager>
                     while (!www.isDone)
                     {
                         var progressPercentage = (totalProgress + www.downloadProgress) / maxProgress;
-                        onprogess(content.filename, progressPercentage);
+                        onprogress(content.filename, progressPercentage);
 
                         yield return www;
                     }
@@ -508,7 +508,7 @@ public class ARContentManager : GenericSingletonClass<ARContentManager>
                     }
 
                     totalProgress++;
-                    onprogess(content.filename, totalProgress / maxProgress);
+                    onprogress(content.filename, totalProgress / maxProgress);
 
                     System.IO.File.WriteAllBytes(downFilePath, www.downloadHandler.data);
                     PlayerPrefs.SetInt(content.filename, (int)content.ver);
@@ -521,7 +521,7 @@ public class ARContentManager : GenericSingletonClass<ARContentManager>
             PlayerPrefs.Save();
         }
 
-        onprogess("finish", 1.0f);
+        onprogress("finish", 1.0f);
         bCompleteDownload = true;
         bIsDownloading = false;
         oncomplete("download finished !");

@@ -34,7 +34,7 @@ public class ARLoader : MonoBehaviour
         ContentDownloader.WifiPath = @"jar:file://" + Application.dataPath + "!/assets/wifi/android/wifi";
         ContentDownloader.UnveilPath = @"jar:file://" + Application.dataPath + "!/assets/unveil/android/unveil";
 
-        GenericSingletonClass<UnveilARManager>.Instance.ApplayServerParameterSetting();
+        GenericSingletonClass<UnveilARManager>.Instance.ApplyServerParameterSetting();
 
         GenericSingletonClass<ARContentManager>.Instance.ReleaseContents(true);
         GenericSingletonClass<ARContentManager>.Instance.ClearList();
@@ -67,11 +67,11 @@ public class ARLoader : MonoBehaviour
         StartCoroutine(LoadingARScene());
     }
 
-    void SceneManager_sceneUnloaded(Scene arg0)
+    void SceneManager_sceneUnloaded(Scene scene)
     {
         // Clears the loading flag only when the loading scene itself unloads, then unsubscribes so
         // the handler runs once.
-        if (arg0.name == "ARLoading")
+        if (scene.name == "ARLoading")
         {
             bIsLoading = false;
             SceneManager.sceneUnloaded -= SceneManager_sceneUnloaded;

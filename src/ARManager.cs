@@ -88,7 +88,7 @@ public class ARManager : MonoBehaviour
 
     private void MakeMarkerAndMapping()
     {
-        List<FileContent> markerList = GenericSingletonClass<ARContentManager>.Instance.GetMakerList();
+        List<FileContent> markerList = GenericSingletonClass<ARContentManager>.Instance.GetMarkerList();
         
         foreach (FileContent item in markerList)
         {
@@ -409,19 +409,19 @@ public class ARManager : MonoBehaviour
             byte[] bytes = System.IO.File.ReadAllBytes(thumburl);
 
             // The 2x2 size is a placeholder. LoadImage resizes the texture to the decoded image.
-            Texture2D image2 = new Texture2D(2, 2);
-            image2.LoadImage(bytes);
+            Texture2D loadedImage = new Texture2D(2, 2);
+            loadedImage.LoadImage(bytes);
 
             foreach(Image thumbNail in thumbNails)
             {
                 // The sprites of the previous load are released, and its texture after the loop.
                 if (thumbNail.sprite && thumbNail.sprite.texture == thumbImage) Destroy(thumbNail.sprite);
-                thumbNail.sprite = Sprite.Create(image2, new Rect(0, 0, image2.width, image2.height), new Vector2(0.5f, 0.5f));
+                thumbNail.sprite = Sprite.Create(loadedImage, new Rect(0, 0, loadedImage.width, loadedImage.height), new Vector2(0.5f, 0.5f));
                 thumbNail.color = Color.white;
                 thumbNail.transform.parent.gameObject.SetActive(true);
             }
             if (thumbImage) Destroy(thumbImage);
-            thumbImage = image2;
+            thumbImage = loadedImage;
         }
     }
 

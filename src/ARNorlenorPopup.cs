@@ -62,24 +62,24 @@ public class ARNorlenorPopup : MonoBehaviour {
 
         // Later checks win, so if several flags are set the lanyard beats unveil and unveil beats
         // Wi-Fi.
-        int isActive = 0;
+        int activeIndex = 0;
 
         if (ContentDownloader.isWifi)
         {
-            isActive = 1;
+            activeIndex = 1;
         }
         if (ContentDownloader.isNorlenorUnveil)
         {
-            isActive = 2;
+            activeIndex = 2;
         }
         if (ContentDownloader.isLanyard)
         {
-            isActive = 3;
+            activeIndex = 3;
         }
 
-        norlenorImages[isActive].SetActive(true);
-        title.text = isLandscape ? landscapeTitles[isActive] : portraitTitles[isActive];
-        subtitle.text = isLandscape ? landscapeSubTitles[isActive] : portraitSubTitles[isActive];
+        norlenorImages[activeIndex].SetActive(true);
+        title.text = isLandscape ? landscapeTitles[activeIndex] : portraitTitles[activeIndex];
+        subtitle.text = isLandscape ? landscapeSubTitles[activeIndex] : portraitSubTitles[activeIndex];
     }
 	
 	// Update is called once per frame
@@ -90,23 +90,23 @@ public class ARNorlenorPopup : MonoBehaviour {
             go.SetActive(false);
         }
 
-        int isActive = 0;
+        int activeIndex = 0;
 
         if (ContentDownloader.isWifi)
         {
-            isActive = 1;
+            activeIndex = 1;
         }
         if (ContentDownloader.isNorlenorUnveil)
         {
-            isActive = 2;
+            activeIndex = 2;
         }
         if (ContentDownloader.isLanyard)
         {
-            isActive = 3;
+            activeIndex = 3;
         }
 
-        norlenorImages[isActive].SetActive(true);
-        title.text = isLandscape ? landscapeTitles[isActive] : portraitTitles[isActive];
-        subtitle.text = isLandscape ? landscapeSubTitles[isActive] : portraitSubTitles[isActive];
+        norlenorImages[activeIndex].SetActive(true);
+        title.text = isLandscape ? landscapeTitles[activeIndex] : portraitTitles[activeIndex];
+        subtitle.text = isLandscape ? landscapeSubTitles[activeIndex] : portraitSubTitles[activeIndex];
     }
 }

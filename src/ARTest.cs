@@ -34,7 +34,7 @@ public class ARTest : MonoBehaviour
 
         Debug.Log(ContentDownloader.InvitationMarkerXmlPath);
 
-        GenericSingletonClass<UnveilARManager>.Instance.ApplayServerParameterSetting();
+        GenericSingletonClass<UnveilARManager>.Instance.ApplyServerParameterSetting();
         // Releasing and clearing first means the lists hold only the four packages added below.
         GenericSingletonClass<ARContentManager>.Instance.ReleaseContents(true);
         GenericSingletonClass<ARContentManager>.Instance.ClearList();
@@ -72,9 +72,9 @@ public class ARTest : MonoBehaviour
 
     }
 
-    void SceneManager_sceneUnloaded(Scene arg0)
+    void SceneManager_sceneUnloaded(Scene scene)
     {
-        if (arg0.name == "ARTest")
+        if (scene.name == "ARTest")
         {
             ARLoader.bIsLoading = false;
             SceneManager.sceneUnloaded -= SceneManager_sceneUnloaded;

@@ -27,7 +27,7 @@ public class AuthUser : MonoBehaviour {
   public static bool Updating;
   public static float UpdatePercent;
   private int downloadCount;
-  private int downloadSucessCount;
+  private int downloadSuccessCount;
   private bool bPaused;
 
   private Firebase.DependencyStatus dependencyStatus = Firebase.DependencyStatus.UnavailableOther;
@@ -64,8 +64,8 @@ public class AuthUser : MonoBehaviour {
         if(!string.IsNullOrEmpty(error) || string.IsNullOrEmpty(advertisingId) || advertisingId.Trim('0', '-').Length == 0) {
           advertisingId = Guid.NewGuid().ToString();
         }
-        string encryted_id = SHA256Hash(advertisingId);
-        PlayerPrefs.SetString("x-unpacked-uid", encryted_id);
+        string hashed_id = SHA256Hash(advertisingId);
+        PlayerPrefs.SetString("x-unpacked-uid", hashed_id);
       });
     }
 
@@ -161,8 +161,8 @@ public class AuthUser : MonoBehaviour {
       alertDialogBuilder.Call<AndroidJavaObject>("setTitle", title);
       alertDialogBuilder.Call<AndroidJavaObject>("setMessage", message);
       alertDialogBuilder.Call<AndroidJavaObject>("setCancelable", false);
-      alertDialogBuilder.Call<AndroidJavaObject>("setPositiveButton", "YES", new ContentUpdatePositiveButtonListner(this));
-      alertDialogBuilder.Call<AndroidJavaObject>("setNegativeButton", "NO", new ContentUpdateNegativeButtonListner(this));
+      alertDialogBuilder.Call<AndroidJavaObject>("setPositiveButton", "YES", new ContentUpdatePositiveButtonListener(this));
+      alertDialogBuilder.Call<AndroidJavaObject>("setNegativeButton", "NO", new ContentUpdateNegativeButtonListener(this));
 
       AndroidJavaObject dialog = alertDialogBuilder.Call<AndroidJavaObject>("create");
       dialog.Call("show");
@@ -186,8 +186,8 @@ public class AuthUser : MonoBehaviour {
       alertDialogBuilder.Call<AndroidJavaObject>("setTitle", title);
       alertDialogBuilder.Call<AndroidJavaObject>("setMessage", message);
       alertDialogBuilder.Call<AndroidJavaObject>("setCancelable", false);
-      alertDialogBuilder.Call<AndroidJavaObject>("setPositiveButton", "YES", new ContentUpdateFailPositiveButtonListner(this));
-      alertDialogBuilder.Call<AndroidJavaObject>("setNegativeButton", "NO", new ContentUpdateFailNegativeButtonListner(this));
+      alertDialogBuilder.Call<AndroidJavaObject>("setPositiveButton", "YES", new ContentUpdateFailPositiveButtonListener(this));
+      alertDialogBuilder.Call<AndroidJavaObject>("setNegativeButton", "NO", new ContentUpdateFailNegativeButtonListener(this));
 
       AndroidJavaObject dialog = alertDialogBuilder.Call<AndroidJavaObject>("create");
       dialog.Call("show");
@@ -198,9 +198,9 @@ public class AuthUser : MonoBehaviour {
   /// Implements Java's DialogInterface.OnClickListener. onClick only raises a status through
   /// ContentUpdateEvent, which OnContentUpdateEventHandler then routes.
   /// </summary>
-  class ContentUpdatePositiveButtonListner : AndroidJavaProxy {
+  class ContentUpdatePositiveButtonListener : AndroidJavaProxy {
     AuthUser mDialog;
-    public ContentUpdatePositiveButtonListner(AuthUser d) : base("android.content.DialogInterface$OnClickListener")
+    public ContentUpdatePositiveButtonListener(AuthUser d) : base("android.content.DialogInterface$OnClickListener")
     {
       mDialog = d;
     }
@@ -210,9 +210,9 @@ public class AuthUser : MonoBehaviour {
     }
   }
 
-  class ContentUpdateNegativeButtonListner : AndroidJavaProxy {
+  class ContentUpdateNegativeButtonListener : AndroidJavaProxy {
     AuthUser mDialog;
-    public ContentUpdateNegativeButtonListner(AuthUser d) : base("android.content.DialogInterface$OnClickListener")
+    public ContentUpdateNegativeButtonListener(AuthUser d) : base("android.content.DialogInterface$OnClickListener")
     {
       mDialog = d;
     }
@@ -222,9 +222,9 @@ public class AuthUser : MonoBehaviour {
     }
   }
 
-  class ContentUpdateFailPositiveButtonListner : AndroidJavaProxy {
+  class ContentUpdateFailPositiveButtonListener : AndroidJavaProxy {
     AuthUser mDialog;
-    public ContentUpdateFailPositiveButtonListner(AuthUser d) : base("android.content.DialogInterface$OnClickListener")
+    public ContentUpdateFailPositiveButtonListener(AuthUser d) : base("android.content.DialogInterface$OnClickListener")
     {
       mDialog = d;
     }
@@ -234,9 +234,9 @@ public class AuthUser : MonoBehaviour {
     }
   }
 
-  class ContentUpdateFailNegativeButtonListner : AndroidJavaProxy {
+  class ContentUpdateFailNegativeButtonListener : AndroidJavaProxy {
     AuthUser mDialog;
-    public ContentUpdateFailNegativeButtonListner(AuthUser d) : base("android.content.DialogInterface$OnClickListener")
+    public ContentUpdateFailNegativeButtonListener(AuthUser d) : base("android.content.DialogInterface$OnClickListener")
     {
       mDialog = d;
     }
@@ -257,12 +257,12 @@ public class AuthUser : MonoBehaviour {
     return tempArray[tempArray.Length-1];
   }
 
-  public void FirebaseAnalytics(string itemCatergory, string itemId, string itemName)
+  public void FirebaseAnalytics(string itemCategory, string itemId, string itemName)
   {
     Firebase.Analytics.FirebaseAnalytics.LogEvent(
       Firebase.Analytics.FirebaseAnalytics.EventSelectContent,
       new Parameter(
-      Firebase.Analytics.FirebaseAnalytics.ParameterItemCategory, itemCatergory),
+      Firebase.Analytics.FirebaseAnalytics.ParameterItemCategory, itemCategory),
       new Parameter(
       Firebase.Analytics.FirebaseAnalytics.ParameterItemId, itemId),
       new Parameter(
@@ -405,7 +405,7 @@ public class AuthUser : MonoBehaviour {
   public void DownloadAssetBundleData()
   {
     downloadCount = 0;
-    downloadSucessCount = 0;
+    downloadSuccessCount = 0;
     Updating = true;
     ClientManager.GetInstance.ServerAPI_TIMETABLE();
     ContentUpdateEvent.Instance.ContentUpdateEventTrigger(new ContentUpdateEventArgs("startupdate", 0, true));
@@ -425,7 +425,7 @@ public class AuthUser : MonoBehaviour {
   public void RestartDownloadAssetBundleData()
   {
     downloadCount = 0;
-    downloadSucessCount = 0;
+    downloadSuccessCount = 0;
     Updating = true;
     ContentUpdateEvent.Instance.ContentUpdateEventTrigger(new ContentUpdateEventArgs("startupdate", 0, true));
     ContentDownloader.GetInstance.RestartDownLoad(new System.Action<string, string>((filename, filepath) => 
@@ -442,17 +442,17 @@ public class AuthUser : MonoBehaviour {
   /// the third callback gives 0.75. At the last callback, UpdateEnable is cleared only if all files
   /// succeeded. Otherwise it stays set, so the badge remains, and the retry dialog opens.
   /// </summary>
-  private void DownloadCompleteCheck(bool sucess)
+  private void DownloadCompleteCheck(bool success)
   {
     downloadCount += 1;
-    if(sucess) {downloadSucessCount += 1;}
+    if(success) {downloadSuccessCount += 1;}
 
     float progress = (float)downloadCount / ContentDownloader.DownloadMaxNumber;
     UpdatePercent = progress;
     if(downloadCount == ContentDownloader.DownloadMaxNumber) {
       Updating = false;
 
-      if(downloadCount == downloadSucessCount) {
+      if(downloadCount == downloadSuccessCount) {
         UpdateEnable = false;
         ContentUpdateEvent.Instance.ContentUpdateEventTrigger(new ContentUpdateEventArgs("endupdate", progress, true));
       }

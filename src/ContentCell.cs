@@ -58,12 +58,12 @@ public class ContentCell: MonoBehaviour
       {
         byte[] results = www.downloadHandler.data;
         // 2x2 is only an initial size; LoadImage resizes the texture to the decoded image.
-        Texture2D tex1d = new Texture2D(2, 2);
-        tex1d.LoadImage(results);
-        Rect rec1d = new Rect(0, 0, tex1d.width, tex1d.height);
-        Sprite spriteToUse1d = Sprite.Create(tex1d, rec1d, new Vector2(0.5f, 0.5f));
+        Texture2D tex = new Texture2D(2, 2);
+        tex.LoadImage(results);
+        Rect rect = new Rect(0, 0, tex.width, tex.height);
+        Sprite sp = Sprite.Create(tex, rect, new Vector2(0.5f, 0.5f));
         if (thumbSprite != null) { Destroy(thumbSprite.texture); Destroy(thumbSprite); }
-        thumb.sprite = thumbSprite = spriteToUse1d;
+        thumb.sprite = thumbSprite = sp;
       }
     }
   }

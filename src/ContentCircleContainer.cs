@@ -90,16 +90,15 @@ public class ContentCircleContainer : MonoBehaviour {
     {
         int totalLength = 0;
 
-        Font _tt = title.font;
-        CharacterInfo _ci = new CharacterInfo();
-        char[] arr = message.ToCharArray();
+        Font font = title.font;
+        CharacterInfo charInfo = new CharacterInfo();
 
-        foreach (char c in arr)
+        foreach (char c in message)
         {
             // Glyphs not present in the font leave the advance from the previous lookup, so the
             // total is only approximate.
-            _tt.GetCharacterInfo(c, out _ci, title.fontSize);
-            totalLength += _ci.advance;
+            font.GetCharacterInfo(c, out charInfo, title.fontSize);
+            totalLength += charInfo.advance;
         }
 
         return totalLength;

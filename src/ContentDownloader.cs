@@ -15,7 +15,7 @@ using Firebase.Analytics;
 public class ContentDownloader : MonoBehaviour
 {
     private static ContentDownloader _instance;
-    private Action<string, string> onSucess;
+    private Action<string, string> onSuccess;
     private Action<string> onFail;
     private Action<string> onDownloadCheck;
 
@@ -125,12 +125,12 @@ public class ContentDownloader : MonoBehaviour
         string id = bundlename;
         // Index 0 adds no suffix for invitation only, so ("invitation", "video", 0) looks up
         // "invitation.mp4", index 1 "invitation-1.mp4", and ("unveil", "video", 0) "unveil-0.mp4".
-        string ovvideo = (videoindex == 0 && bundlename == "invitation") ? string.Empty : "-" + videoindex;
+        string videoSuffix = (videoindex == 0 && bundlename == "invitation") ? string.Empty : "-" + videoindex;
         switch (type)
         {
             case "dat": id += "-marker.dat"; break;
             case "xml": id += "-marker.xml"; break;
-            case "video": id = id + ovvideo + ".mp4"; break;
+            case "video": id = id + videoSuffix + ".mp4"; break;
         }
 
         string data = PlayerPrefs.GetString(id + "-version-native-path");
@@ -140,12 +140,12 @@ public class ContentDownloader : MonoBehaviour
     public string GetBundleVersion(string bundlename, string type = "", int videoindex = 0)
     {
         string id = bundlename;
-        string ovvideo = (videoindex == 0 && bundlename == "invitation") ? string.Empty : "-" + videoindex;
+        string videoSuffix = (videoindex == 0 && bundlename == "invitation") ? string.Empty : "-" + videoindex;
         switch (type)
         {
             case "dat": id += "-marker.dat"; break;
             case "xml": id += "-marker.xml"; break;
-            case "video": id = id + ovvideo + ".mp4"; break;
+            case "video": id = id + videoSuffix + ".mp4"; break;
         }
 
         string data = PlayerPrefs.GetString(id + "-version");
@@ -305,11 +305,11 @@ public class ContentDownloader : MonoBehaviour
             DateTime _end = ddayTime.ToUniversalTime();
 
             var _span = now - _end;
-            var _spand2 = Math.Abs(_span.Days);
+            var _spanDays = Math.Abs(_span.Days);
 
             // Days truncates toward zero, so this holds while now is less than 24 h before or
             // after the event time. For example, 23 h 59 min either side still counts.
-            if (_spand2 < 1)
+            if (_spanDays < 1)
             {
                 if (!PlayerPrefs.HasKey("userCheck"))
                 {
@@ -394,44 +394,44 @@ public class ContentDownloader : MonoBehaviour
         names = new List<string>();
         isvideo = new List<bool>();
 
-        bool huhn = false;
+        bool hasQrImage = false;
 
         // Wifi and unveil content is queued only when a QR image was saved. Invitation and lanyard
         // content is always queued.
         if (PlayerPrefs.HasKey("qrimage") && PlayerPrefs.GetString("qrimage") == "Y")
         {
-            huhn = true;
+            hasQrImage = true;
         }
                
 
         CheckStringAndAdd(metadatacontent.invitation.android_url, metadatacontent.invitation.android_md5, true, "invitation", isasset, urllist, md5list, names, isvideo, false);
 
-        if (huhn)
+        if (hasQrImage)
         {
             CheckStringAndAdd(metadatacontent.wifi.android_url, metadatacontent.wifi.android_md5, true, "wifi", isasset, urllist, md5list, names, isvideo, false);
         }
 
-        if (huhn)
+        if (hasQrImage)
         {
             CheckStringAndAdd(metadatacontent.unveil.android_url, metadatacontent.unveil.android_md5, true, "unveil", isasset, urllist, md5list, names, isvideo, false);
         }
 
         CheckStringAndAdd(metadatacontent.lanyard.android_url, metadatacontent.lanyard.android_md5, true, "lanyard", isasset, urllist, md5list, names, isvideo, false);
 
-        if (huhn)
+        if (hasQrImage)
         {
             CheckStringAndAdd(metadatacontent.wifi.marker_dat_url, metadatacontent.wifi.marker_dat_md5, false, "wifi-marker.dat", isasset, urllist, md5list, names, isvideo, false);
             CheckStringAndAdd(metadatacontent.wifi.marker_xml_url, metadatacontent.wifi.marker_xml_md5, false, "wifi-marker.xml", isasset, urllist, md5list, names, isvideo, false);
         }
 
-        if (huhn)
+        if (hasQrImage)
         {
             CheckStringAndAdd(metadatacontent.unveil.marker_dat_url, metadatacontent.unveil.marker_dat_md5, false, "unveil-marker.dat", isasset, urllist, md5list, names, isvideo, false);
             CheckStringAndAdd(metadatacontent.unveil.marker_xml_url, metadatacontent.unveil.marker_xml_md5, false, "unveil-marker.xml", isasset, urllist, md5list, names, isvideo, false);
         }
 
 
-        if (huhn)
+        if (hasQrImage)
         {
             CheckStringAndAdd(metadatacontent.unveil.video_0_url, metadatacontent.unveil.video_0_md5, false, "unveil-0.mp4", isasset, urllist, md5list, names, isvideo, true);
             CheckStringAndAdd(metadatacontent.unveil.video_1_url, metadatacontent.unveil.video_1_md5, false, "unveil-1.mp4", isasset, urllist, md5list, names, isvideo, true);
@@ -467,9 +467,9 @@ public class ContentDownloader : MonoBehaviour
     /// finished earlier drop out. This needs a prior assetbundle reply, since metadatacontentlocal
     /// is otherwise null.
     /// </summary>
-    public void RestartDownLoad(Action<string, string> sussessCallback, Action<string> failCallback)
+    public void RestartDownLoad(Action<string, string> successCallback, Action<string> failCallback)
     {
-        onSucess = sussessCallback;
+        onSuccess = successCallback;
         onFail = failCallback;
 
         isasset = new List<bool>();
@@ -478,21 +478,21 @@ public class ContentDownloader : MonoBehaviour
         names = new List<string>();
         isvideo = new List<bool>();
 
-        bool huhn = false;
+        bool hasQrImage = false;
 
         if (PlayerPrefs.HasKey("qrimage") && PlayerPrefs.GetString("qrimage") == "Y")
         {
-            huhn = true;
+            hasQrImage = true;
         }
 
         CheckStringAndAdd(metadatacontentlocal.invitation.android_url, metadatacontentlocal.invitation.android_md5, true, "invitation", isasset, urllist, md5list, names, isvideo, false);
 
-        if (huhn)
+        if (hasQrImage)
         {
             CheckStringAndAdd(metadatacontentlocal.wifi.android_url, metadatacontentlocal.wifi.android_md5, true, "wifi", isasset, urllist, md5list, names, isvideo, false);
         }
 
-        if (huhn)
+        if (hasQrImage)
         {
             CheckStringAndAdd(metadatacontentlocal.unveil.android_url, metadatacontentlocal.unveil.android_md5, true, "unveil", isasset, urllist, md5list, names, isvideo, false);
         }
@@ -500,19 +500,19 @@ public class ContentDownloader : MonoBehaviour
         CheckStringAndAdd(metadatacontentlocal.lanyard.android_url, metadatacontentlocal.lanyard.android_md5, true, "lanyard", isasset, urllist, md5list, names, isvideo, false);
         
 
-        if (huhn)
+        if (hasQrImage)
         {
             CheckStringAndAdd(metadatacontentlocal.wifi.marker_dat_url, metadatacontentlocal.wifi.marker_dat_md5, false, "wifi-marker.dat", isasset, urllist, md5list, names, isvideo, false);
             CheckStringAndAdd(metadatacontentlocal.wifi.marker_xml_url, metadatacontentlocal.wifi.marker_xml_md5, false, "wifi-marker.xml", isasset, urllist, md5list, names, isvideo, false);
         }       
 
-        if (huhn)
+        if (hasQrImage)
         {
             CheckStringAndAdd(metadatacontentlocal.unveil.marker_dat_url, metadatacontentlocal.unveil.marker_dat_md5, false, "unveil-marker.dat", isasset, urllist, md5list, names, isvideo, false);
             CheckStringAndAdd(metadatacontentlocal.unveil.marker_xml_url, metadatacontentlocal.unveil.marker_xml_md5, false, "unveil-marker.xml", isasset, urllist, md5list, names, isvideo, false);
         }        
 
-        if (huhn)
+        if (hasQrImage)
         {
             CheckStringAndAdd(metadatacontentlocal.unveil.video_0_url, metadatacontentlocal.unveil.video_0_md5, false, "unveil-0.mp4", isasset, urllist, md5list, names, isvideo, true);
             CheckStringAndAdd(metadatacontentlocal.unveil.video_1_url, metadatacontentlocal.unveil.video_1_md5, false, "unveil-1.mp4", isasset, urllist, md5list, names, isvideo, true);
@@ -540,9 +540,9 @@ public class ContentDownloader : MonoBehaviour
     /// This relies on the lists built by ContentUpdateProcess. If it is called before an
     /// assetbundle reply was handled, isasset is null and this throws.
     /// </summary>
-    public void StartDownLoad(Action<string, string> sussessCallback, Action<string> failCallback)
+    public void StartDownLoad(Action<string, string> successCallback, Action<string> failCallback)
     {
-        onSucess = sussessCallback;
+        onSuccess = successCallback;
         onFail = failCallback;
 
         DownloadMaxNumber = isasset.Count;
@@ -557,7 +557,7 @@ public class ContentDownloader : MonoBehaviour
         // their callbacks can arrive in any order.
         for (int i = 0; i < isasset.Count; i++)
         {
-            CoroutineWithData cd = new CoroutineWithData(this, DownLoadFile(isasset[i], names[i], urllist[i], md5list[i], onSucess, onFail, isvideo[i]));
+            CoroutineWithData cd = new CoroutineWithData(this, DownLoadFile(isasset[i], names[i], urllist[i], md5list[i], onSuccess, onFail, isvideo[i]));
             yield return cd.coroutine;
         }
     }
@@ -859,7 +859,7 @@ public class ContentDownloader : MonoBehaviour
     }
 
 
-    public IEnumerator DownLoadFile(bool isAsset, string filename, string url, string md5, Action<string, string> sussessCallback, Action<string> failCallback, bool isVideo = false)
+    public IEnumerator DownLoadFile(bool isAsset, string filename, string url, string md5, Action<string, string> successCallback, Action<string> failCallback, bool isVideo = false)
     {
         string[] contentCtx = url.Split('/');
         string folderpath;
@@ -887,7 +887,7 @@ public class ContentDownloader : MonoBehaviour
 
         if (!PlayerPrefs.HasKey(keyname))
         {
-            StartCoroutine(DownloadAndCheckMD5(isAsset, filename, url, md5, filepath, keyname, fileversion, bundlename, sussessCallback, failCallback, DownloadProgress));
+            StartCoroutine(DownloadAndCheckMD5(isAsset, filename, url, md5, filepath, keyname, fileversion, bundlename, successCallback, failCallback, DownloadProgress));
         }
         else
         {
@@ -897,17 +897,17 @@ public class ContentDownloader : MonoBehaviour
             {
                 string assetpath = filepath;
                 SetFilePathAndVersion(bundlename, assetpath, fileversion);
-                sussessCallback(filename, assetpath);
+                successCallback(filename, assetpath);
                 yield return "success";
             }
             else
             {
-                StartCoroutine(DownloadAndCheckMD5(isAsset, filename, url, md5, filepath, keyname, fileversion, bundlename, sussessCallback, failCallback, DownloadProgress));
+                StartCoroutine(DownloadAndCheckMD5(isAsset, filename, url, md5, filepath, keyname, fileversion, bundlename, successCallback, failCallback, DownloadProgress));
             }
         }
     }
 
-    private IEnumerator DownloadAndCheckMD5(bool isAsset, string filename, string url, string md5, string filepath, string keyname, string fileversion, string bundlename, Action<string, string> sussessCallback, Action<string> failCallback, Action<float> progressCallback)
+    private IEnumerator DownloadAndCheckMD5(bool isAsset, string filename, string url, string md5, string filepath, string keyname, string fileversion, string bundlename, Action<string, string> successCallback, Action<string> failCallback, Action<float> progressCallback)
     {
 
         using (UnityWebRequest www = UnityWebRequest.Get(url))
@@ -959,7 +959,7 @@ public class ContentDownloader : MonoBehaviour
                     // The analytics user property is set only for real downloads, not for cached
                     // hits or bundled defaults.
                     SetFilePathAndVersion(bundlename, assetpath, fileversion, true);
-                    sussessCallback(filename, assetpath);
+                    successCallback(filename, assetpath);
                     yield return "success";
                 }
                 else

@@ -9,7 +9,7 @@ public class ContentView : MonoBehaviour {
     public RectTransform maskrect;
     public RectTransform ring;
 
-    private Vector2 maskDefalut = new Vector2(450f, 450f);
+    private Vector2 maskDefault = new Vector2(450f, 450f);
     private float maskMax = 800f;
 
     public Text title;
@@ -48,7 +48,7 @@ public class ContentView : MonoBehaviour {
         color.a = ((1-alphavalue) * 0.6f);
         title.color = color;
         float maskscale = maskMax * (alphavalue);
-        maskrect.sizeDelta = new Vector2(maskDefalut.x + maskscale, maskDefalut.y + maskscale);
-        ring.sizeDelta = new Vector2(maskDefalut.x + maskscale, maskDefalut.y + maskscale);
+        maskrect.sizeDelta = new Vector2(maskDefault.x + maskscale, maskDefault.y + maskscale);
+        ring.sizeDelta = new Vector2(maskDefault.x + maskscale, maskDefault.y + maskscale);
     }
 }

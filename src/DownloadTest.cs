@@ -5,7 +5,7 @@ public class DownloadTest : MonoBehaviour {
     public Text debugText;
 
     private int downloadCount;      // 개별 다운로드 카운트.
-    private int downloadSucessCount; // 다운로드 완료 카운트.
+    private int downloadSuccessCount; // 다운로드 완료 카운트.
 
     private void Start() {
         // 쿠키 정보 원래대로 설정.(테스트를 위해.)
@@ -74,7 +74,7 @@ public class DownloadTest : MonoBehaviour {
     {
         // Both counters are reset so that pressing the button again starts counting from zero.
         downloadCount = 0;
-        downloadSucessCount = 0;
+        downloadSuccessCount = 0;
 
         ContentDownloader.GetInstance.StartDownLoad(
             (filename, filepath) =>
@@ -94,11 +94,11 @@ public class DownloadTest : MonoBehaviour {
     }
 
     // 다운로드 완료 체크.
-    private void DownloadCompleteCheck(bool sucess) {
+    private void DownloadCompleteCheck(bool success) {
         downloadCount++;
 
-        if (sucess)
-            downloadSucessCount++;
+        if (success)
+            downloadSuccessCount++;
 
 		// percent 가 필요할때.
         float per = ((float)this.downloadCount / (float)ContentDownloader.DownloadMaxNumber);
@@ -107,7 +107,7 @@ public class DownloadTest : MonoBehaviour {
         // Complete is logged only once every expected file has reported and none failed. Any
         // failure leaves the run with no final message.
         if(downloadCount == ContentDownloader.DownloadMaxNumber)
-            if (downloadCount == downloadSucessCount)
+            if (downloadCount == downloadSuccessCount)
                 Debug.Log("Download Complete!!!");
     }
 

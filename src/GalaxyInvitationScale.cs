@@ -11,7 +11,7 @@ public class GalaxyInvitationScale : MonoBehaviour {
 	private void Update()
 	{
         DeviceOrientation orientation = Input.deviceOrientation;
-        bool bHorizone = false;
+        bool bHorizontal = false;
         // Landscape turns the content ±90° about Z against the device. Face up, face down and
         // unknown keep the last rotation but count as not horizontal, so they get verticalScale.
         if (Input.deviceOrientation == DeviceOrientation.LandscapeLeft || Input.deviceOrientation == DeviceOrientation.LandscapeRight)
@@ -23,11 +23,11 @@ public class GalaxyInvitationScale : MonoBehaviour {
             else {
                 this.transform.localRotation = Quaternion.AngleAxis(90, Vector3.forward);
             }
-            bHorizone = true;
+            bHorizontal = true;
         }
         else if (Input.deviceOrientation == DeviceOrientation.Portrait || Input.deviceOrientation == DeviceOrientation.PortraitUpsideDown) {
             this.transform.localRotation = Quaternion.identity;
-            bHorizone = false;
+            bHorizontal = false;
         }
 
         if (galaxyAnimator)
@@ -37,7 +37,7 @@ public class GalaxyInvitationScale : MonoBehaviour {
             // whenever galaxyAnimator is.
             if (galaxyAnimator.GetCurrentAnimatorStateInfo(0).normalizedTime > scaleTrigNorTime)
             {
-                if (bHorizone)
+                if (bHorizontal)
                 {
                     scaleTarget.localScale = horzonScale;
                 }

@@ -38,7 +38,7 @@ public class MainView : MonoBehaviour, IBeginDragHandler, IEndDragHandler, IDrag
 
     private Vector2 startTouchPos = Vector2.zero;
 
-    private float scollY;
+    private float scrollY;
 
     public NativeShare nativeShare;
 
@@ -68,12 +68,12 @@ public class MainView : MonoBehaviour, IBeginDragHandler, IEndDragHandler, IDrag
 
         // contents[0] sits at the top, [1] at the centre and [2] at the bottom; more than three
         // views overflows this array.
-        float[] posx = { maxTopY, 0.0f, maxBottomY };
+        float[] posY = { maxTopY, 0.0f, maxBottomY };
 
         for (int i = 0; i < contents.Length; i++)
         {
             ContentView content = contents[i];
-            content.gameObject.transform.localPosition = new Vector3(0.0f, posx[i], 0.0f);
+            content.gameObject.transform.localPosition = new Vector3(0.0f, posY[i], 0.0f);
         }
 
         _positions = new List<Vector3>();
@@ -283,12 +283,12 @@ public class MainView : MonoBehaviour, IBeginDragHandler, IEndDragHandler, IDrag
         Vector3 closest = Vector3.zero;
         float distance = Mathf.Infinity;
 
-        foreach (Vector3 go in _positions)
+        foreach (Vector3 position in _positions)
         {
-            if (Vector3.Distance(recentPos, go) < distance)
+            if (Vector3.Distance(recentPos, position) < distance)
             {
-                distance = Vector3.Distance(recentPos, go);
-                closest = go;
+                distance = Vector3.Distance(recentPos, position);
+                closest = position;
             }
         }
         return closest;
@@ -312,7 +312,7 @@ public class MainView : MonoBehaviour, IBeginDragHandler, IEndDragHandler, IDrag
         _lerp = false;
         _startPosition = container.localPosition;
 
-        scollY = _startPosition.y;
+        scrollY = _startPosition.y;
 
         _fastSwipeCounter = 0;
         _fastSwipeTimer = true;
@@ -390,11 +390,11 @@ public class MainView : MonoBehaviour, IBeginDragHandler, IEndDragHandler, IDrag
 
         if (verticalDrag)
         {
-            scollY += eventData.delta.y;
+            scrollY += eventData.delta.y;
 
-            scollY = Mathf.Clamp(scollY, maxBottomY, maxTopY);
+            scrollY = Mathf.Clamp(scrollY, maxBottomY, maxTopY);
 
-            container.localPosition = new Vector3(container.localPosition.x, scollY, container.localPosition.z);
+            container.localPosition = new Vector3(container.localPosition.x, scrollY, container.localPosition.z);
         }
     }
 }

@@ -113,7 +113,7 @@ public class NativeShare : MonoBehaviour
             AlertDialog.Call<AndroidJavaObject>("setTitle", title);
             AlertDialog.Call<AndroidJavaObject>("setMessage", message);
             AlertDialog.Call<AndroidJavaObject>("setCancelable", false);
-            AlertDialog.Call<AndroidJavaObject>("setPositiveButton", "OK", new PositiveButtonListner(this));
+            AlertDialog.Call<AndroidJavaObject>("setPositiveButton", "OK", new PositiveButtonListener(this));
 
             AndroidJavaObject dialog = AlertDialog.Call<AndroidJavaObject>("create");
             dialog.Call("show");
@@ -121,8 +121,7 @@ public class NativeShare : MonoBehaviour
     }
 
     /// <summary>
-    /// OK is wired to open the store listing and CANCEL to quit the app; the listener class names
-    /// do not match the buttons they serve.
+    /// OK is wired to open the store listing and CANCEL to quit the app.
     /// </summary>
     public void ShowUpdateAlert(string title, string message)
     {
@@ -134,18 +133,18 @@ public class NativeShare : MonoBehaviour
             AlertDialog.Call<AndroidJavaObject>("setTitle", title);
             AlertDialog.Call<AndroidJavaObject>("setMessage", message);
             AlertDialog.Call<AndroidJavaObject>("setCancelable", false);
-            AlertDialog.Call<AndroidJavaObject>("setPositiveButton", "OK", new NegativeButtonListner(this));
-            AlertDialog.Call<AndroidJavaObject>("setNegativeButton", "CANCEL", new UpdatePositiveButtonListner(this));
+            AlertDialog.Call<AndroidJavaObject>("setPositiveButton", "OK", new StoreButtonListener(this));
+            AlertDialog.Call<AndroidJavaObject>("setNegativeButton", "CANCEL", new QuitButtonListener(this));
 
             AndroidJavaObject dialog = AlertDialog.Call<AndroidJavaObject>("create");
             dialog.Call("show");
         }));
     }
 
-    private class UpdatePositiveButtonListner : AndroidJavaProxy
+    private class QuitButtonListener : AndroidJavaProxy
     {
         NativeShare mDialog = null;
-        public UpdatePositiveButtonListner(NativeShare d) : base("android.content.DialogInterface$OnClickListener")
+        public QuitButtonListener(NativeShare d) : base("android.content.DialogInterface$OnClickListener")
         {
             this.mDialog = d;
         }
@@ -155,10 +154,10 @@ public class NativeShare : MonoBehaviour
         }
     }
 
-    private class PositiveButtonListner : AndroidJavaProxy
+    private class PositiveButtonListener : AndroidJavaProxy
     {
         NativeShare mDialog = null;
-        public PositiveButtonListner(NativeShare d) : base("android.content.DialogInterface$OnClickListener")
+        public PositiveButtonListener(NativeShare d) : base("android.content.DialogInterface$OnClickListener")
         {
             this.mDialog = d;
         }
@@ -167,10 +166,10 @@ public class NativeShare : MonoBehaviour
         }
     }
 
-    private class NegativeButtonListner : AndroidJavaProxy
+    private class StoreButtonListener : AndroidJavaProxy
     {
         NativeShare mDialog = null;
-        public NegativeButtonListner(NativeShare d) : base("android.content.DialogInterface$OnClickListener")
+        public StoreButtonListener(NativeShare d) : base("android.content.DialogInterface$OnClickListener")
         {
             this.mDialog = d;
         }

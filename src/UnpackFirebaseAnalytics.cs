@@ -75,11 +75,11 @@ public class UnpackFirebaseAnalytics : MonoBehaviour
     /// Every call is logged as the standard select-content event, so reports are grouped by the
     /// three item parameters rather than by event name.
     /// </summary>
-    public void LogEvent(string itemCatergory, string itemId, string itemName)
+    public void LogEvent(string itemCategory, string itemId, string itemName)
     {
         FirebaseAnalytics.LogEvent(
             FirebaseAnalytics.EventSelectContent,
-            new Parameter(FirebaseAnalytics.ParameterItemCategory, itemCatergory),
+            new Parameter(FirebaseAnalytics.ParameterItemCategory, itemCategory),
             new Parameter(FirebaseAnalytics.ParameterItemId, itemId),
             new Parameter(FirebaseAnalytics.ParameterItemName, itemName));
     }

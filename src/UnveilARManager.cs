@@ -29,7 +29,7 @@ public class UnveilARManager : GenericSingletonClass<UnveilARManager> {
         CameraDevice.Instance.SetFocusMode(CameraDevice.FocusMode.FOCUS_MODE_CONTINUOUSAUTO);
     }
 
-    public void ApplayServerParameterSetting() {
+    public void ApplyServerParameterSetting() {
         // Server values are stored in milliseconds and converted to seconds, so 3000 becomes 3 s.
         // Missing keys give 0, except led-blink-interval, which defaults to 3 s.
         camera_refresh_interval = PlayerPrefs.GetInt("camera-refresh-interval", 0) / 1000f;
@@ -108,7 +108,7 @@ public class UnveilARManager : GenericSingletonClass<UnveilARManager> {
         CameraDevice.Instance.SelectVideoMode(CameraDevice.CameraDeviceMode.MODE_OPTIMIZE_QUALITY);
     }
 
-    public void StarCameraFlashing() {
+    public void StartCameraFlashing() {
         // An interval of zero or less leaves flashing off.
         if (led_blink_interval > 0)
         {

@@ -77,7 +77,7 @@ public class UnveilTargetMapper : TargetMapper
 
 	void OnEnable(){
 		
-		UnveilARManager.Instance.ApplayServerParameterSetting();
+		UnveilARManager.Instance.ApplyServerParameterSetting();
 		SetVideoPlayerUri();
 		
 		OnEnableEvent.Invoke();
@@ -153,7 +153,7 @@ public class UnveilTargetMapper : TargetMapper
 		OnStartEvent.Invoke();
 		
 		StartCoroutine(doStartVideo());
-		UnveilARManager.Instance.StarCameraFlashing();
+		UnveilARManager.Instance.StartCameraFlashing();
 		
 		// ARManager may be absent. The static unveilShow flag is set either way.
 		if (ARManager.Instance) {

@@ -84,7 +84,7 @@ public class VideoView : ContentView {
     /// Destroy takes effect at the end of the frame, so both loops wait until the children are
     /// really gone. Without this, old children would still sit beside the new cells.
     /// </summary>
-    IEnumerator delayedDestoryChild(Result[] results) {
+    IEnumerator delayedDestroyChild(Result[] results) {
         //Clear Cells
         videocells.Clear();
 
@@ -122,7 +122,7 @@ public class VideoView : ContentView {
 
     void ResetVideoData(Result[] results) {
         firstLoad = true;
-        StartCoroutine(delayedDestoryChild(results));
+        StartCoroutine(delayedDestroyChild(results));
     }
 
     public void PlayVideo() {

@@ -30,7 +30,7 @@ public class WifiManager : MonoBehaviour
     public const int WIFI_WPA = 1;
     public const int WIFI_WPA2 = 2;
 
-    System.Action<string> sussessCallbackFunc;
+    System.Action<string> successCallbackFunc;
 
     public bool CheckConnect()
     {
@@ -41,7 +41,7 @@ public class WifiManager : MonoBehaviour
     {
         if (ConnectedSSIDName())
         {
-            sussessCallbackFunc("already_connected");
+            successCallbackFunc("already_connected");
             return;
         }
 
@@ -70,7 +70,7 @@ public class WifiManager : MonoBehaviour
 
         // Polls after the native connect request because the plugin call returns before the
         // network is actually joined.
-        StartCoroutine(ConnectTry(sussessCallbackFunc, ssid, pass, wpa));
+        StartCoroutine(ConnectTry(successCallbackFunc, ssid, pass, wpa));
     }
 
     bool isTry = false;
@@ -90,14 +90,14 @@ public class WifiManager : MonoBehaviour
 
             case "wifi_fail_no":
                 // Throws if Connect was never called, because the callback would then be null.
-                GetInstance.sussessCallbackFunc("connection_failed");
+                GetInstance.successCallbackFunc("connection_failed");
                 break;
         }
     }
 
-    public void Connect(System.Action<string> sussessCallback)
+    public void Connect(System.Action<string> successCallback)
     {
-        sussessCallbackFunc = sussessCallback;
+        successCallbackFunc = successCallback;
 
         ConnectWifi();
     }
@@ -106,7 +106,7 @@ public class WifiManager : MonoBehaviour
     /// Checks every 2 seconds and counts seconds in tryCount; after 5 failed checks (10 s) it stops
     /// and shows the retry dialog.
     /// </summary>
-    IEnumerator ConnectTry(System.Action<string> sussessCallback, string ssid, string pass, int wpa)
+    IEnumerator ConnectTry(System.Action<string> successCallback, string ssid, string pass, int wpa)
     {
         // Stopping here depends on isTry; a success or the timeout clears it, so the loop never
         // outlives its window.
@@ -118,7 +118,7 @@ public class WifiManager : MonoBehaviour
             if (connectOK)
             {
                 isTry = false;
-                sussessCallback("connection_successful");
+                successCallback("connection_successful");
             }
             else
             {
@@ -136,11 +136,11 @@ public class WifiManager : MonoBehaviour
     /// <summary>
     /// Bridges the Android dialog click to C#; YES starts a full reconnect through the singleton.
     /// </summary>
-    private class WifiConnectPositiveButtonListner : AndroidJavaProxy
+    private class WifiConnectPositiveButtonListener : AndroidJavaProxy
     {
         WifiManager mDialog;
 
-        public WifiConnectPositiveButtonListner(WifiManager d) : base("android.content.DialogInterface$OnClickListener")
+        public WifiConnectPositiveButtonListener(WifiManager d) : base("android.content.DialogInterface$OnClickListener")
         {
             mDialog = d;
         }
@@ -151,11 +151,11 @@ public class WifiManager : MonoBehaviour
         }
     }
 
-    private class WifiConnectNegativeButtonListner : AndroidJavaProxy
+    private class WifiConnectNegativeButtonListener : AndroidJavaProxy
     {
         WifiManager mDialog;
 
-        public WifiConnectNegativeButtonListner(WifiManager d) : base("android.content.DialogInterface$OnClickListener")
+        public WifiConnectNegativeButtonListener(WifiManager d) : base("android.content.DialogInterface$OnClickListener")
         {
             mDialog = d;
         }
@@ -168,7 +168,7 @@ public class WifiManager : MonoBehaviour
 
     public bool ConnectedSSIDName()
     {
-        bool bFlag = false;
+        bool bConnected = false;
         // Android returns the SSID wrapped in double quotes, so the stored name is quoted before
         // it is compared.
         string ssid = "\"" + PlayerPrefs.GetString("wifi-ssid") + "\"";
@@ -185,11 +185,11 @@ public class WifiManager : MonoBehaviour
             // count as connected.
             if (isConnectWifi == true && ssid == connectedWifi && networkID != -1)
             {
-                bFlag = true;
+                bConnected = true;
             }
         }
 
-        return bFlag;
+        return bConnected;
     }
     public void ConnectWifi(string ssid, string pass, int wpa)
     {
@@ -245,8 +245,8 @@ public class WifiManager : MonoBehaviour
             // outcome.
             builder.Call<AndroidJavaObject>("setCancelable", false);
 
-            builder.Call<AndroidJavaObject>("setPositiveButton", "YES", new WifiConnectPositiveButtonListner(this));
-            builder.Call<AndroidJavaObject>("setNegativeButton", "NO", new WifiConnectNegativeButtonListner(this));
+            builder.Call<AndroidJavaObject>("setPositiveButton", "YES", new WifiConnectPositiveButtonListener(this));
+            builder.Call<AndroidJavaObject>("setNegativeButton", "NO", new WifiConnectNegativeButtonListener(this));
 
             AndroidJavaObject dialog = builder.Call<AndroidJavaObject>("create");
             dialog.Call("show");

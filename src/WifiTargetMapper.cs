@@ -169,18 +169,18 @@ public class WifiTargetMapper : TargetMapper
     {
         if (Input.GetMouseButtonDown(0))
         {
-            Vector2 touchDistance = Input.mousePosition;
+            Vector2 touchPos = Input.mousePosition;
             // Integer division, so odd screen sizes round down.
             Vector2 halfPos = new Vector2(Screen.width / 2, Screen.height / 2);
 
-            float screenPos = Screen.width / 2;
+            float halfWidth = Screen.width / 2;
 
-            Vector2 posResult = touchDistance - halfPos;
+            Vector2 posResult = touchPos - halfPos;
 
             // The zone is a square of screen width each side, centred on the screen; in portrait
             // it leaves out the top and bottom bands.
-            if (posResult.x > -(screenPos) && posResult.x < screenPos
-            && posResult.y > -(screenPos) && posResult.y < screenPos)
+            if (posResult.x > -halfWidth && posResult.x < halfWidth
+            && posResult.y > -halfWidth && posResult.y < halfWidth)
             {
                 return true;
             }

@@ -170,7 +170,7 @@ public class ARContentManagerTests : ServiceTest
         Assert.Equal(Application.streamingAssetsPath + "/wifi/marker/wifi-marker.xml", ContentDownloader.WifiMarkerXmlPath);
         Assert.Equal(new[] { "invitaton", "wifi", "lanyard", "unveil" }, Manager.GetBundleList().Select(b => b.filename));
         Assert.All(Manager.GetBundleList(), b => Assert.NotNull(b.assetBundle));
-        Assert.Equal(4, Manager.GetMakerList().Count);
+        Assert.Equal(4, Manager.GetMarkerList().Count);
         Assert.True(SceneManager.GetSceneByName("ARScene").isLoaded);
         Assert.False(SceneManager.GetSceneByName("ARTest").isLoaded || SceneManager.GetSceneByName("wifi").isLoaded);
         Assert.False(ARLoader.bIsLoading);

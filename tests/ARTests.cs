@@ -72,9 +72,9 @@ public class ARTests : PlayerTest
         Host.Start("ARLoading");
         Host.Step();
         Assert.Equal(bundles, string.Join(" ", Content.GetBundleList().Select(b => b.filename)));
-        Assert.Equal(markers, string.Join(" ", Content.GetMakerList().Select(b => b.filename)));
+        Assert.Equal(markers, string.Join(" ", Content.GetMarkerList().Select(b => b.filename)));
         Assert.All(Content.GetBundleList(), b => Assert.True(File.Exists(b.filepath.Replace(Application.streamingAssetsPath, Host.StreamingAssetsFolder)), b.filepath));
-        Assert.All(Content.GetMakerList(), m => Assert.True(DataSet.Exists(m.filepath), m.filepath));
+        Assert.All(Content.GetMarkerList(), m => Assert.True(DataSet.Exists(m.filepath), m.filepath));
     }
 
     [Fact]
@@ -253,8 +253,8 @@ public class ARTests : PlayerTest
         PlayerPrefs.SetInt("led-blink-interval", interval);
         ContentDownloader.isUnveil = unveil;
         UnveilARManager manager = GenericSingletonClass<UnveilARManager>.Instance;
-        manager.ApplayServerParameterSetting();
-        manager.StarCameraFlashing();
+        manager.ApplyServerParameterSetting();
+        manager.StartCameraFlashing();
         Camera.Calls.Clear();
         Host.Wait(0.9f, 0.1f);
         Assert.DoesNotContain("SetFlashTorchMode(True)", Camera.Calls);
