@@ -17,7 +17,7 @@ public class ARBtn: MonoBehaviour
   /// </summary>
   void Start()
   {
-    float scale = (float)MainView.CANVAS_WIDTH * (float)Screen.height / (float)Screen.width;
+    float scale = (float)MainView.CANVAS_WIDTH * Screen.height / Screen.width;
     int halfwidth = rightMargin + (int)(this.GetComponent<RectTransform>().rect.width / 2);
     int halfheight = topMargin + (int)(this.GetComponent<RectTransform>().rect.height / 2);
     int posx = MainView.CANVAS_WIDTH / 2 - halfwidth;

@@ -116,7 +116,7 @@ public class ARContentLoader : MonoBehaviour
                 // callback arrives frames later.
                 mappingMarker = true;
 
-                GenericSingletonClass<ARContentManager>.Instance.MappingTarget(ArCamera, OnMappingComplete); ;
+                GenericSingletonClass<ARContentManager>.Instance.MappingTarget(ArCamera, OnMappingComplete);
             }
         }
     }

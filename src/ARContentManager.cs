@@ -276,8 +276,7 @@ public class ARContentManager : GenericSingletonClass<ARContentManager>
 
     private int GetTotalFileCount()
     {
-        int iCount = assetBundles.Count +  markerFiles.Count + videoFiles.Count;
-        return iCount;
+        return assetBundles.Count +  markerFiles.Count + videoFiles.Count;
     }
 
     public bool StartLoadFile(System.Action<string> oncomplete, System.Action<string> onfailed, System.Action<string, float> onprogress)
@@ -602,7 +601,7 @@ public class ARContentManager : GenericSingletonClass<ARContentManager>
             List<GameObject> gameObjects = new List<GameObject>();
             foreach(string name in assetNames)
             {
-                GameObject go = (content.assetBundle.LoadAsset(name)) as GameObject;
+                GameObject go = content.assetBundle.LoadAsset(name) as GameObject;
                 // A texture or material in the bundle is no GameObject and is not instantiated.
                 if (go == null)
                     continue;

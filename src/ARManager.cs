@@ -110,10 +110,9 @@ public class ARManager : MonoBehaviour
     private void RetryButtonActivateCheck()
     {
         // All retry buttons start hidden.
-        bool activeCheck = false;
         foreach (GameObject retry in retryButton)
         {
-            retry.SetActive(activeCheck);
+            retry.SetActive(false);
         }
     }
 
@@ -127,16 +126,14 @@ public class ARManager : MonoBehaviour
             Guides[1].GetComponent<CanvasGroup>()
         };
 
-        float i = 0;
-
         // Guide alpha rises linearly from 0 to about 1 over roughly one second of frame time. This
         // assumes Guides holds at least two entries, each with a CanvasGroup.
         while (blindTime < 1)
         {
             blindTime += Time.deltaTime;
-            for (i = 0; i < 2; i++)
+            for (int i = 0; i < 2; i++)
             {
-                cg[(int)i].alpha = blindTime;
+                cg[i].alpha = blindTime;
             }
 
             yield return null;

@@ -808,7 +808,6 @@ public class ClientManager : MonoBehaviour
         // in UnveilCamera, along with any other key or value that ends in "-interval".
         jsonstr = jsonstr.Replace("-interval", "_interval");
         jsonstr = jsonstr.Replace("exposure-level-", "exposure_level_");
-        jsonstr = jsonstr.Replace("exposure-level-", "exposure_level_");
         jsonstr = jsonstr.Replace("error-title", "error_title");
         jsonstr = jsonstr.Replace("manual-connection-title", "manual_connection_title");
         jsonstr = jsonstr.Replace("manual-connection", "manual_connection");

@@ -133,8 +133,7 @@ public class ContentDownloader : MonoBehaviour
             case "video": id = id + videoSuffix + ".mp4"; break;
         }
 
-        string data = PlayerPrefs.GetString(id + "-version-native-path");
-        return data;
+        return PlayerPrefs.GetString(id + "-version-native-path");
     }
 
     public string GetBundleVersion(string bundlename, string type = "", int videoindex = 0)
@@ -148,8 +147,7 @@ public class ContentDownloader : MonoBehaviour
             case "video": id = id + videoSuffix + ".mp4"; break;
         }
 
-        string data = PlayerPrefs.GetString(id + "-version");
-        return data;
+        return PlayerPrefs.GetString(id + "-version");
     }
 
     public static int DownloadMaxNumber = 0;
@@ -268,9 +266,8 @@ public class ContentDownloader : MonoBehaviour
                 // Keys follow the scheme "<name>-version" and "<name>-version-native-path", the
                 // same ones CheckFileVersion and GetBundlePath read.
                 PlayerPrefs.SetString(keyname, version);
-                string assetpath = filepath;
-                PlayerPrefs.SetString(keyname + "-native-path", assetpath);
-                SetFilePathAndVersion(bundlename, assetpath, version);
+                PlayerPrefs.SetString(keyname + "-native-path", filepath);
+                SetFilePathAndVersion(bundlename, filepath, version);
 
                 while (!File.Exists(filepath))
                 {
@@ -300,8 +297,7 @@ public class ContentDownloader : MonoBehaviour
             // The stored time and the timezone text are joined into one string before parsing; a
             // malformed result makes DateTime.Parse throw.
             var ddayiso = ddayUTC + ddayTZ;
-            DateTime ddayTime;
-            ddayTime = DateTime.Parse(ddayiso);
+            DateTime ddayTime = DateTime.Parse(ddayiso);
             DateTime _end = ddayTime.ToUniversalTime();
 
             var _span = now - _end;
@@ -652,16 +648,13 @@ public class ContentDownloader : MonoBehaviour
         var qrPath = Application.persistentDataPath + "/qrimage.png";
         byte[] results = File.ReadAllBytes(qrPath);
 
-        Texture2D tex;
-        tex = new Texture2D(2, 2);
+        Texture2D tex = new Texture2D(2, 2);
         tex.LoadImage(results);
         yield return new WaitForSeconds(1);
 
         Color32[] c = tex.GetPixels32();
-        int W, H;
-
-        W = tex.width;
-        H = tex.height;
+        int W = tex.width;
+        int H = tex.height;
 
         int WxH = W * H;
         sbyte[] d = new sbyte[WxH];
@@ -895,9 +888,8 @@ public class ContentDownloader : MonoBehaviour
             // success is reported without re-reading or re-checking the file.
             if (fileversion == PlayerPrefs.GetString(keyname))
             {
-                string assetpath = filepath;
-                SetFilePathAndVersion(bundlename, assetpath, fileversion);
-                successCallback(filename, assetpath);
+                SetFilePathAndVersion(bundlename, filepath, fileversion);
+                successCallback(filename, filepath);
                 yield return "success";
             }
             else
@@ -954,12 +946,11 @@ public class ContentDownloader : MonoBehaviour
                     // written. A failed or mismatched download leaves the old or missing key, so
                     // the file is queued again on the next check.
                     PlayerPrefs.SetString(keyname, fileversion);
-                    string assetpath = filepath;
-                    PlayerPrefs.SetString(keyname + "-native-path", assetpath);
+                    PlayerPrefs.SetString(keyname + "-native-path", filepath);
                     // The analytics user property is set only for real downloads, not for cached
                     // hits or bundled defaults.
-                    SetFilePathAndVersion(bundlename, assetpath, fileversion, true);
-                    successCallback(filename, assetpath);
+                    SetFilePathAndVersion(bundlename, filepath, fileversion, true);
+                    successCallback(filename, filepath);
                     yield return "success";
                 }
                 else

@@ -41,13 +41,13 @@ public class ContentView : MonoBehaviour {
     /// </summary>
     protected void ChangeView(float alphavalue)
     {
-        maskgroup.alpha = (alphavalue);
-        ringgroup.alpha = (1-alphavalue);
+        maskgroup.alpha = alphavalue;
+        ringgroup.alpha = 1-alphavalue;
         Color color = title.color;
         // The title's alpha peaks at 0.6, not 1, when alphavalue is 0.
-        color.a = ((1-alphavalue) * 0.6f);
+        color.a = (1-alphavalue) * 0.6f;
         title.color = color;
-        float maskscale = maskMax * (alphavalue);
+        float maskscale = maskMax * alphavalue;
         maskrect.sizeDelta = new Vector2(maskDefault.x + maskscale, maskDefault.y + maskscale);
         ring.sizeDelta = new Vector2(maskDefault.x + maskscale, maskDefault.y + maskscale);
     }

@@ -101,7 +101,7 @@ public class DownloadTest : MonoBehaviour {
             downloadSuccessCount++;
 
 		// percent 가 필요할때.
-        float per = ((float)this.downloadCount / (float)ContentDownloader.DownloadMaxNumber);
+        float per = (float)this.downloadCount / ContentDownloader.DownloadMaxNumber;
         AddDebugText("Download Percent : " + per);
 
         // Complete is logged only once every expected file has reported and none failed. Any

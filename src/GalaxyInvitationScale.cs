@@ -10,7 +10,6 @@ public class GalaxyInvitationScale : MonoBehaviour {
 
 	private void Update()
 	{
-        DeviceOrientation orientation = Input.deviceOrientation;
         bool bHorizontal = false;
         // Landscape turns the content ±90° about Z against the device. Face up, face down and
         // unknown keep the last rotation but count as not horizontal, so they get verticalScale.

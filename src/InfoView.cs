@@ -45,7 +45,7 @@ public class InfoView : ContentView
             door_text.text = PlayerPrefs.GetString("info-door_text");
         }
 
-        if (Screen.width == 1125 & Screen.height == 2436)
+        if (Screen.width == 1125 && Screen.height == 2436)
         {
             isIPhoneX = true;
         }
@@ -204,7 +204,7 @@ public class InfoView : ContentView
             state = 0.0f;
         ChangeView(state);
 
-        btnEnable = state >= 0.99f ? true : false;
+        btnEnable = state >= 0.99f;
 
         // Text slides 82 units: value 0 gives +82, 1 gives 0, 2 gives -82.
         float localPosY = (value - 1) * -82.0f;

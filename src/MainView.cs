@@ -56,11 +56,11 @@ public class MainView : MonoBehaviour, IBeginDragHandler, IEndDragHandler, IDrag
 
         // Canvas width is fixed at 1242, so half the canvas height follows the aspect ratio. For
         // example, 1080x1920 gives 1242*1920/1080/2 = 1104.
-        maxY = (float)(CANVAS_WIDTH * Screen.height / (float)Screen.width) / 2.0f;
+        maxY = CANVAS_WIDTH * Screen.height / (float)Screen.width / 2.0f;
         maxTopY = maxY;
         maxBottomY = -maxY;
 
-        if (Screen.width == 1125 & Screen.height == 2436)
+        if (Screen.width == 1125 && Screen.height == 2436)
         {
             maxTopY -= 90.0f;
         }
@@ -158,7 +158,7 @@ public class MainView : MonoBehaviour, IBeginDragHandler, IEndDragHandler, IDrag
         float sh = Screen.height / 2.0f;
 
         float adjustY = 0;
-        if (Screen.width == 1125 & Screen.height == 2436)
+        if (Screen.width == 1125 && Screen.height == 2436)
         {
             adjustY = -90.0f;
         }
@@ -299,8 +299,7 @@ public class MainView : MonoBehaviour, IBeginDragHandler, IEndDragHandler, IDrag
         Vector3 pos = FindClosestFrom(container.localPosition);
 
         // IndexOf matches exactly because the nearest point is taken from the list itself.
-        int id = _positions.IndexOf(pos);
-        return id;
+        return _positions.IndexOf(pos);
     }
 
 

@@ -223,11 +223,7 @@ public class NativeShare : MonoBehaviour
 
     private static string GetSavePath(string directoryName )
     {
-        string resultstr = string.Empty;
-
-        resultstr = AJC.CallStatic<string>("GetMediaPath", directoryName);
-
-        return resultstr;
+        return AJC.CallStatic<string>("GetMediaPath", directoryName);
     }
 
     private static string GetFileUri(string filepath) // Filepath should be: "file:///sdcard/image.png"

@@ -29,11 +29,11 @@ public class RegisterView : ContentView {
     protected override void Start() {
         // Restore the last server texts so the screen shows them before the s60 reply arrives.
         if (PlayerPrefs.HasKey("register-qrcomplete")) {
-            qrcomplete.text = (PlayerPrefs.GetString("register-qrcomplete"));
+            qrcomplete.text = PlayerPrefs.GetString("register-qrcomplete");
         }
         
         if (PlayerPrefs.HasKey("register-dimmtext")) {
-            dimmtext.text = (PlayerPrefs.GetString("register-dimmtext"));
+            dimmtext.text = PlayerPrefs.GetString("register-dimmtext");
         }
         
         // Start with the form hidden; the flags below decide what opens again.
@@ -153,13 +153,12 @@ public class RegisterView : ContentView {
         else if (e.Status == "s60") {
             if (e.Metadata.meta.code == 200) {
                 // Only the "android" field decides visibility, on every platform.
-                String visibility = string.Empty;
-                visibility = e.Metadata.result.android;
+                String visibility = e.Metadata.result.android;
                 
                 // "Y" opens registration. Any other value, including null, shows the dimmed
                 // message.
                 if (visibility == "Y") {
-                    qrcomplete.text = (e.Metadata.result.completed);
+                    qrcomplete.text = e.Metadata.result.completed;
                     PlayerPrefs.SetString("register-qrcomplete", e.Metadata.result.completed);
                     
                     // The state changes only when the flag differs, so each analytics event fires
@@ -189,7 +188,7 @@ public class RegisterView : ContentView {
                     // The message is stored only when it differs from the text already shown.
                     if (dimmtext.text != e.Metadata.result.msg) {
                         PlayerPrefs.SetString("register-dimmtext", e.Metadata.result.msg);
-                        dimmtext.text = (e.Metadata.result.msg);
+                        dimmtext.text = e.Metadata.result.msg;
                     }
                 }
             }
@@ -202,8 +201,7 @@ public class RegisterView : ContentView {
     /// network or HTTP error nothing is saved and the flag stays unchanged.
     /// </summary>
     IEnumerator GetQRTexture(string url) {
-        using(UnityEngine.Networking.UnityWebRequest www =
-            UnityEngine.Networking.UnityWebRequest.Get(url)) {
+        using(UnityWebRequest www = UnityWebRequest.Get(url)) {
 
             yield return www.SendWebRequest();
 
@@ -263,7 +261,7 @@ public class RegisterView : ContentView {
         ChangeView(newvalue);
         
         // Buttons respond only when the view is at least 99% visible.
-        btnEnable = newvalue >= 0.99f ? true : false;
+        btnEnable = newvalue >= 0.99f;
         if (newvalue >= 0.99f) {
             // checkRegister latches, so S60 and the analytics event go out once each time the view
             // arrives. It resets when the view slides away.

@@ -37,7 +37,7 @@ public class TargetSmooth : MonoBehaviour, ITrackableEventHandler {
     void LateUpdate () {
         if (bTracked)
         {
-            smoothedRotation = Quaternion.Slerp(this.transform.rotation, smoothedRotation, smoothRate); ;
+            smoothedRotation = Quaternion.Slerp(this.transform.rotation, smoothedRotation, smoothRate);
             smoothedPosition = Vector3.Lerp(this.transform.position, smoothedPosition, smoothRate);
             this.transform.rotation = smoothedRotation;
             this.transform.position = smoothedPosition;

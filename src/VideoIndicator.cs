@@ -28,7 +28,7 @@ public class VideoIndicator : MonoBehaviour
     float firstpos = -(dotapartsize / 2) * (dotnum - 1);
     for(int i = 0; i < dotnum; i++)
     {
-      GameObject inModel = (GameObject)Instantiate(inactivedot);
+      GameObject inModel = Instantiate(inactivedot);
       inModel.transform.SetParent(this.transform);
       float posx = firstpos + i * dotapartsize;
       inModel.transform.localPosition = new Vector3(posx, 0, 0);
@@ -36,7 +36,7 @@ public class VideoIndicator : MonoBehaviour
       positions.Add(new Vector3(posx, 0, 0));
     }
 
-    indicator = (GameObject)Instantiate(activedot);
+    indicator = Instantiate(activedot);
     indicator.transform.SetParent(this.transform);
     indicator.transform.localPosition = positions[0];
     indicatorEnable = true;

@@ -30,7 +30,7 @@ public class VideoView : ContentView {
         videocells = new List<GameObject>();
         
         // isIPhoneX is set only for exactly 1125x2436 pixels.
-        if (Screen.width == 1125 & Screen.height == 2436) {
+        if (Screen.width == 1125 && Screen.height == 2436) {
             isIPhoneX = true;
         }
         ClientManager.GetInstance.ServerAPI_S20();
@@ -109,7 +109,7 @@ public class VideoView : ContentView {
         // both the cell and its link.
         for (int i = 0; i < results.Length; i++) {
             Result r = results[i];
-            GameObject circle = Instantiate(contentcircle) as GameObject;
+            GameObject circle = Instantiate(contentcircle);
             circle.transform.SetParent(contentParent);
             string circleURL = "https://img.youtube.com/vi/" + r.vParam + "/hqdefault.jpg";
             circle.GetComponent<ContentCircleContainer>().SetContentCell(r.title, r.date, r.linkUrl, circleURL, CONTENT_WIDTH);
@@ -144,7 +144,7 @@ public class VideoView : ContentView {
         
         ChangeView(newvalue);
         
-        btnEnable = newvalue >= 0.99f ? true : false;
+        btnEnable = newvalue >= 0.99f;
         btnGroup.alpha = newvalue;
         if (newvalue >= 0.99f) {
             // Latches so S20 and the analytics event fire once per arrival.

@@ -114,8 +114,7 @@ public class WifiManager : MonoBehaviour
         {
             yield return new WaitForSeconds(2.0f);
 
-            bool connectOK = CheckConnect();
-            if (connectOK)
+            if (CheckConnect())
             {
                 isTry = false;
                 successCallback("connection_successful");
@@ -199,7 +198,7 @@ public class WifiManager : MonoBehaviour
             {
                 AndroidJavaClass wificonnectctr = new AndroidJavaClass("com.mirebex.dev.wificonnectmodule.WifiConnector");
                 // The result code is ignored; only the later polling decides success.
-                int ret = wificonnectctr.CallStatic<int>("ConnectWifi", curAct, ssid, pass, wpa);
+                wificonnectctr.CallStatic<int>("ConnectWifi", curAct, ssid, pass, wpa);
             }
         }
     }
